@@ -1,0 +1,17 @@
+using PrincessCivilization;
+using RealmFactoryCore;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+using Auxiliary;
+using Microsoft.Xna.Framework.Audio;
+using Cother;
+
+namespace PrincessCivilization {
+    public enum SoundEffect {
+        Bell,
+        NextChapter,
+        QuestComplete,
+        PrincessPowerIncreased,
+    }
+}

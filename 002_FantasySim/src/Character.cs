@@ -1,0 +1,23 @@
+using RealmFactoryCore;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+using Auxiliary;
+using CotherSoft.Utilities;
+using CotherSoft.People;
+using Cother;
+
+namespace PrincessCivilization {
+    public enum TownID {
+        PONYVILLE,
+        TerresGelees,
+        TROTTINGHAM,
+        DetrotCity,
+        CANTERLOT,
+        DISCORDIA,
+        Seaddle,
+        Hoofington,
+        LasPegasus,
+        NeighOrleans,
+    }
+}

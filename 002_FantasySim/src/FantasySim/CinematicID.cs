@@ -1,0 +1,11 @@
+namespace PrincessCivilization
+{
+    enum CinematicID
+    {
+        Prologue,
+        Chapter2Intro,
+        Chapter3Intro,
+        Ending,
+        AndChaosWillCome,
+    }
+}

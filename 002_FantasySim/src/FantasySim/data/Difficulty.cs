@@ -1,0 +1,10 @@
+namespace PrincessCivilization
+{
+    public enum Difficulty
+    {
+        Null,
+        Easy,
+        Normal,
+        Hard
+    }
+}

@@ -1,0 +1,14 @@
+namespace PrincessCivilization
+{
+    public enum Direction
+    {
+        Top,
+        TopRight,
+        Right,
+        BottomRight,
+        Bottom,
+        BottomLeft,
+        Left,
+        TopLeft,
+    }
+}

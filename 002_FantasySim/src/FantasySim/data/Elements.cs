@@ -1,0 +1,13 @@
+namespace PrincessCivilization
+{
+    public enum Elements
+    {
+        Null,
+        Honesty,
+        Loyalty,
+        Generosity,
+        Kindness,
+        Laughter,
+        Friendship
+    }
+}

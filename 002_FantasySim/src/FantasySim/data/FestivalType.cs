@@ -1,0 +1,10 @@
+namespace PrincessCivilization
+{
+    public enum FestivalType
+    {
+        SummerSunCelebration,
+        EquestriaGames,
+        NightmareNightPrimary,
+        PrincessAid,
+    }
+}

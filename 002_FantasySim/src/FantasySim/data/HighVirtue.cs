@@ -1,0 +1,12 @@
+namespace PrincessCivilization
+{
+    public enum HighVirtue
+    {
+        Integrity,
+        Optimism,
+        Leadership,
+        Charity,
+        Devotion,
+        Compassion,
+    }
+}

@@ -1,0 +1,8 @@
+namespace PrincessCivilization
+{
+    public enum PlaybackDelay
+    {
+        PlayImmediately,
+        Enqueue,
+    }
+}
