@@ -22,6 +22,11 @@ namespace Fother.Excel
             internal FactReducer()
             {
             }
+
+            public override int Invoke(int x, int y)
+            {
+                return (x * y);
+            }
         }
 
         [Serializable]
@@ -29,6 +34,11 @@ namespace Fother.Excel
         {
             internal AdditionReducer()
             {
+            }
+
+            public override int Invoke(int x, int y)
+            {
+                return (x + y);
             }
         }
 
@@ -38,6 +48,11 @@ namespace Fother.Excel
             internal SubtractionReducer()
             {
             }
+
+            public override int Invoke(int x, int y)
+            {
+                return (x - y);
+            }
         }
 
         [Serializable]
@@ -45,6 +60,11 @@ namespace Fother.Excel
         {
             internal FactorialReducer()
             {
+            }
+
+            public override int Invoke(int x, int y)
+            {
+                return (x * y);
             }
         }
 

@@ -1,0 +1,7 @@
+// Example for the Fother library: dotnet run --project 001_Fother/Example -- <length> <number>
+using System;
+
+int length = int.Parse(args[0]);
+int number = int.Parse(args[1]);
+Console.WriteLine(Fother.Utils.GenerateRandomString(length));
+Console.WriteLine(Fother.Excel.Math.Fact(number));
