@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Auxiliary;
-using RealmFactoryCore;
 using Microsoft.Xna.Framework.Graphics;
 
 namespace PrincessCivilization
@@ -116,7 +115,7 @@ namespace PrincessCivilization
 
                     ImprovedGame.SessionInProgress.RoyalTreasury -= moneyToBuild;
 
-                    if (buildingID != BuildingID.Unique) Buildings[buildingID].InConstruction = true;
+                    if (buildingID != BuildingID.ExplorerPony) Buildings[buildingID].InConstruction = true;
                     if (GameOptions.InsertBuildingsAtBeginningOfQueue)
                     {
                         Queue.Insert(0, new EnqueuedItem(SlotType.Construction, buildingID, turnsToBuild));
@@ -163,7 +162,7 @@ namespace PrincessCivilization
             if (itemToRemoveFromQueue.Type == SlotType.Construction)
             {
                 ImprovedGame.SessionInProgress.RoyalTreasury += Buildings[itemToRemoveFromQueue.TargetBuilding].Template.MoneyToBuild;
-                if (itemToRemoveFromQueue.TargetBuilding != BuildingID.Unique) Buildings[itemToRemoveFromQueue.TargetBuilding].InConstruction = false;
+                if (itemToRemoveFromQueue.TargetBuilding != BuildingID.ExplorerPony) Buildings[itemToRemoveFromQueue.TargetBuilding].InConstruction = false;
             }
             Queue.Remove(itemToRemoveFromQueue);
             ImprovedGame.SessionInProgress.SetEndOfTurnWarningIfAppropriate();
@@ -176,7 +175,7 @@ namespace PrincessCivilization
                 !Buildings[buildingID].InConstruction &&
                 this.FriendshipLevel >= Buildings[buildingID].Template.FriendshipLevelRequired &&
                 ImprovedGame.SessionInProgress.RoyalTreasury >= Buildings[buildingID].Template.MoneyToBuild &&
-                (buildingID != BuildingID.Unique || ImprovedGame.SessionInProgress.Feats[Feat.Explorers]);
+                (buildingID != BuildingID.ExplorerPony || ImprovedGame.SessionInProgress.Feats[Feat.Explorers]);
         }
 
         internal string GetForeignGreeting()

@@ -65,7 +65,7 @@ namespace PrincessCivilization
 					text = "Already constructed." ;
 				if( bKV.Value.InConstruction )
 					text = "Construction in progress..." ;
-				if( bKV.Key == BuildingID.Mesa && ! ImprovedGame.SessionInProgress.Feats[Feat.Explorers] )
+				if( bKV.Key == BuildingID.ExplorerPony && ! ImprovedGame.SessionInProgress.Feats[Feat.Explorers] )
 					text = "Requires a Princess Feat." ;
 				
 				Primitives.DrawSingleLineText( bKV.Value.Template.Name, new Vector2( rButton.X + 5, rButton.Y + 5 ), AlphaBlack, Data.FontNormal, TextSizeMultiplier: 1.0f ) ;
@@ -93,7 +93,7 @@ namespace PrincessCivilization
 				
 				if( BuildingSelected != BuildingID.Null && Town.CanBeginToConstruct( BuildingSelected ) )
 				{
-					UI.DrawButton( BuildingSelected == BuildingID.Mesa ? "Train" : "Begin Construction", new Rectangle( r1.X + 10, r1.Bottom - 60, 300, 40 ), beginConstruction, "[Enter] " + (BuildingSelected == BuildingID.Mesa ? "Enqueues the training of an explorer pony." : "Enqueues the construction of this building."), ButtonStyle.Regular, false, false, false, AlphaInt ) ;
+					UI.DrawButton( BuildingSelected == BuildingID.ExplorerPony ? "Train" : "Begin Construction", new Rectangle( r1.X + 10, r1.Bottom - 60, 300, 40 ), beginConstruction, "[Enter] " + (BuildingSelected == BuildingID.ExplorerPony ? "Enqueues the training of an explorer pony." : "Enqueues the construction of this building."), ButtonStyle.Regular, false, false, false, AlphaInt ) ;
 				}
 				
 				UI.DrawButton( "Return", new Rectangle( r1.Right - 220, r1.Bottom - 60, 200, 40 ), () => BeginFade(), "[Esc] Return to game", ButtonStyle.Regular, false, false, false, AlphaInt ) ;

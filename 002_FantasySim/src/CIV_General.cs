@@ -1,5 +1,4 @@
 using PrincessCivilization;
-using RealmFactoryCore;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;

@@ -1,10 +1,7 @@
-using RealmFactoryCore;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Auxiliary;
-using CotherSoft.Utilities;
-using CotherSoft.People;
 using Cother;
 
 namespace PrincessCivilization {

@@ -61,7 +61,7 @@ namespace PrincessCivilization
 			
 			if( Beginning && Session.StoryMode )
 			{			
-				UI.DrawCheckbox( "Skip tutorial (not recommended)", new Rectangle( r2.X + 10, r2.Bottom - 160, 600, 40 ), skipTutorial, (b) => { skipTutorial = b ; }, "It is very recommended to play the tutorial or at least to read the manual LORE." ) ;
+				UI.DrawCheckbox( "Skip tutorial (not recommended)", new Rectangle( r2.X + 10, r2.Bottom - 160, 600, 40 ), skipTutorial, (b) => { skipTutorial = b ; }, "It is very recommended to play the tutorial or at least to read the manual LORE.", AlphaInt ) ;
 			}
 			
 			UI.DrawButton( "Confirm", new Rectangle( r2.X + 10, r2.Bottom - 60, 300, 40 ), difficultyConfirmed, "Confirm the selected difficulty choice" ) ;

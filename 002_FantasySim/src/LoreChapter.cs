@@ -31,7 +31,8 @@ namespace PrincessCivilization
 				System.Xml.Schema.XmlSchemaValidationFlags.ReportValidationWarnings;
 			settings.ValidationEventHandler += new System.Xml.Schema.ValidationEventHandler(config_ValidationEventHandler);
 			
-			var config = XmlReader.Create (".\\RuntimeData\\Lore.xml", settings) ;
+			settings.XmlResolver = new XmlUrlResolver () ; // resolves the schema named in the file
+			var config = XmlReader.Create (AppContext.BaseDirectory + "RuntimeData/Lore.xml", settings) ;
 			var doc = System.Xml.Linq.XDocument.Load( config ) ;
 			
 			foreach( var lore in doc.Root.Elements() )

@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework;
 using Auxiliary;
 using System.Reflection;
 using System.Diagnostics;
-using RealmFactoryCore;
 using Cother;
 namespace PrincessCivilization{
 [Serializable()]
@@ -102,7 +101,7 @@ break;
                 Session.Rules.GainRoyalTreasury(action.IntegerValue);
                 break;
             case QuestActionID.Line:
-            Session.Lines.Enqueue(new Line(action.Speaker, action.Sentence, action.AssociatedQuest, action.LineID, action.ClickThroughable, (action.LineSoundFile == "" ? "" : @".\Audio\va\" + action.LineSoundFile + ".mp3")));break;
+            Session.Lines.Enqueue(new Line(action.Speaker, action.Sentence, action.AssociatedQuest, action.LineID, action.ClickThroughable, (action.LineSoundFile == "" ? "" : "Audio/va/" + action.LineSoundFile + ".mp3")));break;
             case QuestActionID.Debug:
                 {
                 GUIIcon icon = GUIIcon.Information;
@@ -633,7 +632,7 @@ break;
             case SlotType.Construction:
                 switch (firstItem.TargetBuilding)
                 {
-                    case BuildingID.Pony:
+                    case BuildingID.ExplorerPony:
                         SpawnPony(town, Elements.Null, 0);
                         break;
                     default:

@@ -1,7 +1,5 @@
-using RealmFactoryCore;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
-using CotherSoft.Utilities;
 
 namespace PrincessCivilization {
     public enum TownRewardType {

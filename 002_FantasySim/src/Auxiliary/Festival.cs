@@ -108,7 +108,8 @@ namespace PrincessCivilization
             settings.ValidationFlags |= System.Xml.Schema.XmlSchemaValidationFlags.ProcessSchemaLocation;
             settings.ValidationFlags |= System.Xml.Schema.XmlSchemaValidationFlags.ReportValidationWarnings;
             settings.ValidationEventHandler += new System.Xml.Schema.ValidationEventHandler(config_ValidationEventHandler);
-            XmlReader reader = XmlReader.Create(@".\RuntimeData\Festivals.xml", settings);
+            settings.XmlResolver = new XmlUrlResolver(); // resolves the schema named in the file
+            XmlReader reader = XmlReader.Create(AppContext.BaseDirectory + "RuntimeData/Festivals.xml", settings);
 
             XDocument doc = XDocument.Load(reader);
             foreach (XElement elem in doc.Root.Elements())

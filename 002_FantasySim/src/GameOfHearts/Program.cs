@@ -23,7 +23,9 @@ namespace PrincessCivilization
 
                     string temp = Path.GetTempFileName();
                     File.WriteAllText(temp, message);
-                    System.Diagnostics.Process.Start("notepad", temp);
+                    Console.Error.WriteLine(message);
+                    if (OperatingSystem.IsWindows())
+                        System.Diagnostics.Process.Start("notepad", temp);
                 }
         }
     }

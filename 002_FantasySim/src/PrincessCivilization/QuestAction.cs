@@ -2,7 +2,6 @@ using System;
 using System.Xml;
 using System.Xml.Linq;
 using System.Xml.Schema;
-using RealmFactoryCore;
 
 namespace PrincessCivilization
 {

@@ -11,13 +11,22 @@ namespace PrincessCivilization
 
         public static void LoadSoundEffects()
         {
-            SoundEffects.Add(SoundEffect.Bell, Auxiliary.Audio.LoadSound("Audio\\sfx\\townBell.wav"));
-            SoundEffects.Add(SoundEffect.QuestComplete, Auxiliary.Audio.LoadSound("Audio\\sfx\\smallFanfare.wav"));
-            SoundEffects.Add(SoundEffect.PrincessPowerIncreased, Auxiliary.Audio.LoadSound("Audio\\sfx\\greatFanfare.wav"));
+            SoundEffects.Add(SoundEffect.Bell, Auxiliary.Audio.LoadSound("Audio/sfx/townBell.wav"));
+            SoundEffects.Add(SoundEffect.QuestComplete, Auxiliary.Audio.LoadSound("Audio/sfx/smallFanfare.wav"));
+            SoundEffects.Add(SoundEffect.PrincessPowerIncreased, Auxiliary.Audio.LoadSound("Audio/sfx/greatFanfare.wav"));
         }
 
         public static void PlaySFX(SoundEffect sfx, PlaybackDelay delay = PlaybackDelay.PlayImmediately)
         {
+            Auxiliary.FSound sound;
+            if (!SoundEffects.TryGetValue(sfx, out sound)) return;
+            sound.Play();
+            if (delay == PlaybackDelay.Enqueue)
+            {
+                // held paused until PlaySFXsInQueue lets it play after the effect in progress
+                sound.Paused = true;
+                EffectQueue.Enqueue(sound.Channel);
+            }
         }
 
         public static void PlaySFXsInQueue()

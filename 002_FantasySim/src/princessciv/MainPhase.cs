@@ -156,10 +156,10 @@ namespace PrincessCivilization
 
                 int x = titlebg.Width - 3 * buttonWidth - 10;
                 int y = titlebg.Y + 3;
-                UI.DrawButton("Buildings ↑", new Rectangle(x, y, buttonWidth, 36), () => Root.PushPhase(new BuildingConstructionPhase(this.Session, town)), "View your buildings or construct additional buildings or train explorers", shortVersion ? ButtonStyle.Tall : ButtonStyle.Regular, true, this.Session.FunctionsDisabled[Function.EnqueueConstruction]);
-                UI.DrawButton("Export Element ↑", new Rectangle(x + buttonWidth, y, buttonWidth, 36), () => Root.PushPhase(new ExportElementPhase(this.Session, town)), Version.i("Send some ponies from this town to other towns, transferring Elements.", "Send NPCs move Elements from this town to another."), shortVersion ? ButtonStyle.Tall : ButtonStyle.Regular, true, this.Session.FunctionsDisabled[Function.ExportElement] || !this.Session.Feats[Feat.ExportingElements]);
+                UI.DrawButton("Buildings ↑", new Rectangle(x, y, buttonWidth, 36), () => Root.PushPhase(new BuildingConstructionPhase(this.Session, town)), "View your buildings or construct additional buildings or train explorers", shortVersion ? ButtonStyle.Small : ButtonStyle.Regular, true, this.Session.FunctionsDisabled[Function.EnqueueConstruction]);
+                UI.DrawButton("Export Element ↑", new Rectangle(x + buttonWidth, y, buttonWidth, 36), () => Root.PushPhase(new ExportElementPhase(this.Session, town)), Version.i("Send some ponies from this town to other towns, transferring Elements.", "Send NPCs move Elements from this town to another."), shortVersion ? ButtonStyle.Small : ButtonStyle.Regular, true, this.Session.FunctionsDisabled[Function.ExportElement] || !this.Session.Feats[Feat.ExportingElements]);
 
-                UI.DrawButton("Rename ↑", new Rectangle(x + 2 * buttonWidth, y, buttonWidth, 36), () => Root.PushPhase(new RenamePhase(town)), "Change this town's name", shortVersion ? ButtonStyle.Tall : ButtonStyle.Regular, true);
+                UI.DrawButton("Rename ↑", new Rectangle(x + 2 * buttonWidth, y, buttonWidth, 36), () => Root.PushPhase(new RenamePhase(town)), "Change this town's name", shortVersion ? ButtonStyle.Small : ButtonStyle.Regular, true);
             }
 
             // not yet liberated?

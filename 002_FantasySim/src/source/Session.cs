@@ -123,6 +123,7 @@ namespace PrincessCivilization {
             this.BuildingTemplates = new List<BuildingTemplate>();
             this.BuildingTemplates.AddRange(BuildingTemplate.CreateAllBuildingTemplates(ispony));
             this.Quests = new List<Quest>();
+            Quest.LoadQuests(); // fresh quests: a game played before in this run changed the loaded ones
             StartQuest(QuestID.Chapter1_Tutorial);
             this.HighVirtues = new Dictionary<HighVirtue, int>();
             foreach (HighVirtue highVirtue in Enum.GetValues(typeof(HighVirtue)))

@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using Microsoft.Xna.Framework.Content;
-using RealmFactoryCore;
 using Auxiliary;
 using Microsoft.Xna.Framework.Audio;
 using PrincessCivilization;

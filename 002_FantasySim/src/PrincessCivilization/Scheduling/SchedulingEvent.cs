@@ -1,5 +1,4 @@
 using System;
-using RealmFactoryCore;
 using Auxiliary;
 using Microsoft.Xna.Framework;
 namespace PrincessCivilization

@@ -1,4 +1,3 @@
-using RealmFactoryCore;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -79,7 +78,7 @@ namespace PrincessCivilization
 
         public override void Initialize(Microsoft.Xna.Framework.Game game)
         {
-            this.Quests = ((Session)this.ImprovedGame.SessionInProgress).Quests;
+            this.Quests = ImprovedGame.SessionInProgress.Quests;
 
             base.Initialize(game);
         }

@@ -1,11 +1,9 @@
-using RealmFactoryCore;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
 using System.Xml.Schema;
-using FMOD;
 
 namespace PrincessCivilization
 {
@@ -180,7 +178,8 @@ namespace PrincessCivilization
             settings.ValidationFlags |= XmlSchemaValidationFlags.ReportValidationWarnings;
             settings.ValidationEventHandler += new ValidationEventHandler(config_ValidationEventHandler);
 
-            XmlReader reader = XmlReader.Create(".\\RuntimeData\\Quests.xml", settings);
+            settings.XmlResolver = new XmlUrlResolver(); // resolves the schema named in the file
+            XmlReader reader = XmlReader.Create(AppContext.BaseDirectory + "RuntimeData/Quests.xml", settings);
             XDocument doc = XDocument.Load(reader);
 
             foreach (XElement quest_element in doc.Root.Elements())

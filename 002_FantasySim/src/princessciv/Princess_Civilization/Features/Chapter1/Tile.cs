@@ -1,9 +1,7 @@
-using RealmFactoryCore;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Auxiliary;
-using CotherSoft.Utilities;
 
 namespace PrincessCivilization {
     public enum ShroudLevel {
