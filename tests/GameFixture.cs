@@ -76,13 +76,34 @@ namespace Tests
             Root.Update(new GameTime());
         }
 
+        /// <summary>A second passes on the fading popup, then the frame that removes it.</summary>
+        public void Fade(GamePhase popup)
+        {
+            popup.Update(Game, 1f);
+            Frame();
+        }
+
+        /// <summary>Types the text into the game window (its TextInput event), then a frame passes.</summary>
+        public void Type(string text)
+        {
+            MethodInfo onTextInput = typeof(GameWindow).GetMethod("OnTextInput", BindingFlags.Instance | BindingFlags.NonPublic);
+            foreach (char c in text) onTextInput.Invoke(Game.Window, new object[] { new TextInputEventArgs(c) });
+            Frame();
+        }
+
+        /// <summary>A private field of the game's, static where instance is null.</summary>
+        public static object Private(Type type, object instance, string field)
+        {
+            return type.GetField(field, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static).GetValue(instance);
+        }
+
         /// <summary>Presses the keys for one frame, as Root.Update would see them, and updates the phase.</summary>
         public void Press(GamePhase phase, params Keys[] keys)
         {
             Root.Keyboard_OldState = new KeyboardState();
             Root.Keyboard_NewState = new KeyboardState(keys);
-            phase.Update(Game, 0.016f);
-            Root.Keyboard_NewState = new KeyboardState();
+            try { phase.Update(Game, 0.016f); }
+            finally { Root.Keyboard_NewState = new KeyboardState(); }
         }
 
         public void Dispose()
@@ -97,6 +118,12 @@ namespace Tests
         public void DrawFrame()
         {
             Draw(new GameTime());
+        }
+
+        /// <summary>Updates one frame as the game loop does (music, queued effects, then Root with the real input).</summary>
+        public void UpdateFrame()
+        {
+            Update(new GameTime());
         }
     }
 

@@ -114,7 +114,7 @@ namespace PrincessCivilization
 			if(Root.WasKeyPressed(Keys.Escape))
 				BeginFade();
 			
-			else if( Root.WasKeyPressed( Keys.Enter ) && BuildingMouseOver != BuildingID.Null )
+			else if( Root.WasKeyPressed( Keys.Enter ) && BuildingSelected != BuildingID.Null )
 			{
 				if( Town.CanBeginToConstruct( BuildingSelected ) )
 					beginConstruction() ;	// Don't return to screen, since this is a quick task.

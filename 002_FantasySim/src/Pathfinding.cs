@@ -33,7 +33,8 @@ namespace PrincessCivilization
                 }
                 foreach (Tile neighbour in current.WalkableNeighbours)
                 {
-                    if (!neighbour.Walkable || neighbour.Occupant != null || !IsReachableInStory(session, neighbour))
+                    if (!neighbour.Walkable || neighbour.Occupant != null || !IsReachableInStory(session, neighbour)
+                        || (pony.IsElementBearer && neighbour.ShroudLevel == ShroudLevel.Black)) // bearers cannot enter unexplored land
                     {
                         continue;
                     }

@@ -55,7 +55,7 @@ namespace Auxiliary
 
         private static string SlotPath(int slot)
         {
-            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "PrincessCivilization", "slot" + slot + ".sav");
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "PrincessCivilization", "slot" + slot + ".sav");
         }
 
         private static BinaryFormatter CreateFormatter()

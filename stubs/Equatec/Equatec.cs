@@ -19,7 +19,7 @@ namespace Auxiliary
         {
             get
             {
-                return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "PrincessCivilization", "equatec.log");
+                return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "PrincessCivilization", "equatec.log");
             }
         }
 

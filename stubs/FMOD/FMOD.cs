@@ -58,12 +58,6 @@ namespace FMOD
             return RESULT.ERR_FORMAT;
         }
 
-        public RESULT getLength(ref uint length, TIMEUNIT unit)
-        {
-            length = lengthMs;
-            return RESULT.OK;
-        }
-
         public RESULT playSound(bool paused, ref Channel channel)
         {
             channel = new Channel(lengthMs, paused);

@@ -139,7 +139,7 @@ namespace PrincessCivilization
                                 UI.DrawButton("Merge",
                                     insideRect,
                                     mergeElement, "The element bearer adjacent to this town will merge.", ButtonStyle.Regular,
-                                    false, Session.RoyalTreasury < req.Value, alpha: this.AlphaInt);
+                                    false, false, alpha: this.AlphaInt);
                             }
                             else
                             {
@@ -205,6 +205,7 @@ namespace PrincessCivilization
                                     if (r.Type == AcquisitionRequirementType.MergeElement)
                                     {
                                         r.Given += pony.ElementAmount;
+                                        r.RequirementMet = r.Given >= r.Value;
                                     }
                                 }
                             }

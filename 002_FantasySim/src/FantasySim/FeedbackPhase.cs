@@ -10,6 +10,7 @@ namespace PrincessCivilization
     {
         Textbox FeedbackBox;
         static string FeedbackText = "";
+        bool Sent;
         Rectangle rectInGameMenu = new Rectangle(Root.ScreenWidth / 2 - 350, Root.ScreenHeight / 2 - 350, 700, 700);
 
         public FeedbackPhase()
@@ -48,6 +49,7 @@ namespace PrincessCivilization
             Equatec.SendFeedback(FeedbackBox.Text);
             FeedbackText = "";
             FeedbackBox.Text = "[sent]";
+            Sent = true;
 
             Root.SendToast("Feedback sent.", icon: Auxiliary.GUIIcon.Success);
             BeginFade();
@@ -55,8 +57,11 @@ namespace PrincessCivilization
 
         public override void Update(Microsoft.Xna.Framework.Game game, float elapsedSeconds)
         {
-            FeedbackBox.Update();
-            FeedbackText = FeedbackBox.Text;
+            if (!Sent) // while it fades out, the box says "[sent]": not a draft to keep
+            {
+                FeedbackBox.Update();
+                FeedbackText = FeedbackBox.Text;
+            }
 
             base.Update(game, elapsedSeconds);
         }

@@ -18,8 +18,7 @@ namespace PrincessCivilization
 
         public static void PlaySFX(SoundEffect sfx, PlaybackDelay delay = PlaybackDelay.PlayImmediately)
         {
-            Auxiliary.FSound sound;
-            if (!SoundEffects.TryGetValue(sfx, out sound)) return;
+            Auxiliary.FSound sound = SoundEffects[sfx];
             sound.Play();
             if (delay == PlaybackDelay.Enqueue)
             {

@@ -1349,7 +1349,7 @@ namespace PrincessCivilization
             {
                 Session.BypassTutorial();
             }
-            else if (Root.WasKeyPressed(Keys.Q) && !Session.StoryMode)
+            else if (Root.WasKeyPressed(Keys.Q) && Session.StoryMode)
             {
                 gotoQuestsMenu();
             }

@@ -421,7 +421,7 @@ namespace PrincessCivilization {
         }
         internal void BypassTutorial()
         {
-            Quest tutorial = this.Quests.Find(q => q.ID == QuestID.Chapter1_Tutorial);
+            Quest tutorial = this.Quests.Find(q => q.ID == QuestID.Chapter1_Tutorial && !q.Completed);
             if (tutorial == null) { return; }
             this.FunctionsDisabled[Function.EndTurnButton] = false;
             this.FunctionsDisabled[Function.EnqueueBonusCard] = false;

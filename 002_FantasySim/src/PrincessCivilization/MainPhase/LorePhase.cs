@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using Auxiliary;
@@ -8,14 +7,13 @@ using Microsoft.Xna.Framework.Input;
 
 namespace PrincessCivilization
 {
-    class LorePhase : PrincessPopupGamePhase
+    class LorePhase : PagedPopupPhase
     {
         LoreChapter Chapter;
         List<string> Paragraphs = new List<string>();
-        int FirstShown;
-        bool MoreBelow;
 
         public LorePhase(LoreChapter chapter)
+            : base(Keys.L)
         {
             open(chapter);
         }
@@ -69,32 +67,7 @@ namespace PrincessCivilization
                 MoreBelow = i < Paragraphs.Count;
             }
 
-            UI.DrawButton("Up", new Rectangle(page.X, area.Bottom - 60, 118, 35), () => FirstShown--,
-                "[Mouse wheel, Page Up] Scroll up.", ButtonStyle.Regular, true, FirstShown == 0, false, AlphaInt);
-            UI.DrawButton("Down", new Rectangle(page.X + 123, area.Bottom - 60, 118, 35), () => FirstShown++,
-                "[Mouse wheel, Page Down] Scroll down.", ButtonStyle.Regular, true, Chapter == null || !MoreBelow, false, AlphaInt);
-            UI.DrawButton("Return", new Rectangle(area.Right - 220, area.Bottom - 60, 200, 40), () => BeginFade(),
-                "[Esc] Resume", ButtonStyle.Regular, false, false, false, AlphaInt);
-
-            DrawTooltip();
-        }
-
-        public override void Update(Game game, float elapsedSeconds)
-        {
-            if (Root.WasKeyPressed(Keys.Escape) || Root.WasKeyPressed(Keys.L))
-            {
-                BeginFade();
-            }
-            if ((Root.Mouse_NewState.ScrollWheelValue > Root.Mouse_OldState.ScrollWheelValue || Root.WasKeyPressed(Keys.PageUp)) && FirstShown > 0)
-            {
-                FirstShown--;
-            }
-            if ((Root.Mouse_NewState.ScrollWheelValue < Root.Mouse_OldState.ScrollWheelValue || Root.WasKeyPressed(Keys.PageDown)) && Chapter != null && MoreBelow)
-            {
-                FirstShown++;
-            }
-
-            base.Update(game, elapsedSeconds);
+            DrawPagingAndReturn(area, page.X);
         }
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using Auxiliary;
 using Microsoft.Xna.Framework;
@@ -7,14 +6,13 @@ using Microsoft.Xna.Framework.Input;
 
 namespace PrincessCivilization
 {
-    class SpikesLogPhase : PrincessPopupGamePhase
+    class SpikesLogPhase : PagedPopupPhase
     {
         Session Session;
         bool ShowLetters;
-        int FirstShown;
-        bool MoreBelow;
 
         public SpikesLogPhase(Session session)
+            : base(Keys.J)
         {
             this.Session = session;
         }
@@ -68,32 +66,7 @@ namespace PrincessCivilization
                 Primitives.DrawMultiLineText(ShowLetters ? "No letters yet." : "Nothing has been said yet.", list, AlphaBlack, Data.FontNormal, Primitives.TextAlignment.Center);
             }
 
-            UI.DrawButton("Up", new Rectangle(area.X + 10, area.Bottom - 60, 118, 35), () => FirstShown--,
-                "[Mouse wheel, Page Up] Scroll up.", ButtonStyle.Regular, true, FirstShown == 0, false, AlphaInt);
-            UI.DrawButton("Down", new Rectangle(area.X + 133, area.Bottom - 60, 118, 35), () => FirstShown++,
-                "[Mouse wheel, Page Down] Scroll down.", ButtonStyle.Regular, true, !MoreBelow, false, AlphaInt);
-            UI.DrawButton("Return", new Rectangle(area.Right - 220, area.Bottom - 60, 200, 40), () => BeginFade(),
-                "[Esc] Resume", ButtonStyle.Regular, false, false, false, AlphaInt);
-
-            DrawTooltip();
-        }
-
-        public override void Update(Game game, float elapsedSeconds)
-        {
-            if (Root.WasKeyPressed(Keys.Escape) || Root.WasKeyPressed(Keys.J))
-            {
-                BeginFade();
-            }
-            if ((Root.Mouse_NewState.ScrollWheelValue > Root.Mouse_OldState.ScrollWheelValue || Root.WasKeyPressed(Keys.PageUp)) && FirstShown > 0)
-            {
-                FirstShown--;
-            }
-            if ((Root.Mouse_NewState.ScrollWheelValue < Root.Mouse_OldState.ScrollWheelValue || Root.WasKeyPressed(Keys.PageDown)) && MoreBelow)
-            {
-                FirstShown++;
-            }
-
-            base.Update(game, elapsedSeconds);
+            DrawPagingAndReturn(area, area.X + 10);
         }
     }
 }

@@ -98,6 +98,7 @@ namespace PrincessCivilization
         {
             Session loaded = Saves[slot];
             ImprovedGame.SessionInProgress = loaded;
+            Quest.LoadQuests(); // fresh quests for those the loaded game has yet to start
 
             // back to the main menu (closing the game in progress), then the loaded game over it
             for (int i = Root.PhaseStack.Count - 1; i >= 0 && !(Root.PhaseStack[i] is MainMenuPhase); i--)
