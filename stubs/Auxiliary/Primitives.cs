@@ -76,12 +76,26 @@ namespace Auxiliary
             DrawAndFillRoundedRectangle(rectangle, color, color, 0);
         }
 
-        /// <summary>Draws row by row: border where the outer shape is and the inner one is not, fill inside.</summary>
+        /// <summary>Corner rows one by one: border where the outer shape is and the inner one is not, fill inside.</summary>
         public static void DrawAndFillRoundedRectangle(Rectangle rectangle, Color fillColor, Color borderColor, int thickness = 1)
         {
             int radius = Math.Min(CornerRadius, Math.Min(rectangle.Width, rectangle.Height) / 2);
+            int band = Math.Max(radius, thickness);
+            int middle = rectangle.Height - 2 * band;
+            if (middle > 0)
+            {
+                // the straight middle in one piece: only the rows of the corners go one by one
+                FillRectangle(new Rectangle(rectangle.X, rectangle.Y + band, thickness, middle), borderColor);
+                FillRectangle(new Rectangle(rectangle.X + thickness, rectangle.Y + band, rectangle.Width - 2 * thickness, middle), fillColor);
+                FillRectangle(new Rectangle(rectangle.Right - thickness, rectangle.Y + band, thickness, middle), borderColor);
+            }
             for (int row = 0; row < rectangle.Height; row++)
             {
+                if (row == band && middle > 0)
+                {
+                    row += middle - 1;
+                    continue;
+                }
                 int y = rectangle.Y + row;
                 int outer = Inset(row, rectangle.Height, radius);
                 if (row < thickness || row >= rectangle.Height - thickness)
