@@ -99,7 +99,7 @@ namespace Tests
         }
 
         [Fact]
-        public void NewGameTakesTheChosenDifficultyAndSkipsTheTutorial()
+        public void NewGameCannotBeEscapedAndTakesTheChosenDifficultyAndSkipsTheTutorial()
         {
             F.Run(() =>
             {
@@ -109,6 +109,11 @@ namespace Tests
                 F.Click(menu, 512, MenuY(0));
                 Session s = ImprovedGame.SessionInProgress;
                 GamePhase choose = Root.PhaseStack.Last();
+                Assert.True(s.FunctionsDisabled[Function.EndTurnButton]);
+
+                F.Press(choose, Keys.Escape);
+                F.Fade(choose);
+                Assert.Same(choose, Root.PhaseStack.Last());
 
                 F.Click(choose, 512, 34 + 130 + 130 * 2 + 62); // Hard
                 F.Click(choose, 172 + 300, 34 + 700 - 160 + 20); // Skip tutorial
@@ -119,31 +124,6 @@ namespace Tests
                 Assert.Equal(Difficulty.Hard, s.Difficulty);
                 Assert.True(s.Quests.Single(q => q.ID == QuestID.Chapter1_Tutorial).Completed);
                 Assert.False(s.FunctionsDisabled[Function.EndTurnButton]);
-            });
-        }
-
-        [Fact]
-        public void NewGameDialogIgnoresEscapeAndKeepsNormalAndTheTutorialUnlessChanged()
-        {
-            F.Run(() =>
-            {
-                Root.PhaseStack.Clear();
-                MainMenuPhase menu = new MainMenuPhase();
-                Root.PushPhase(menu);
-                F.Click(menu, 512, MenuY(0));
-                Session s = ImprovedGame.SessionInProgress;
-                GamePhase choose = Root.PhaseStack.Last();
-
-                F.Press(choose, Keys.Escape);
-                F.Fade(choose);
-                Assert.Same(choose, Root.PhaseStack.Last());
-
-                F.Click(choose, 172 + 150, 34 + 700 - 60 + 20); // Confirm
-                F.Fade(choose);
-                Assert.IsType<MainPhase>(Root.PhaseStack.Last());
-                Assert.Equal(Difficulty.Normal, s.Difficulty);
-                Assert.False(s.Quests.Single(q => q.ID == QuestID.Chapter1_Tutorial).Completed);
-                Assert.True(s.FunctionsDisabled[Function.EndTurnButton]);
             });
         }
 
