@@ -39,6 +39,16 @@ namespace Tests
             return 34 + 60 + 62 * slot + 12 + 17;
         }
 
+        /// <summary>A new free game's map over the main menu, as the menu leaves them.</summary>
+        private static MainPhase MapOverMenu()
+        {
+            Root.PhaseStack.Clear();
+            Root.PushPhase(new MainMenuPhase());
+            MainPhase main = new MainPhase(GameFixture.NewSession(false));
+            Root.PushPhase(main);
+            return main;
+        }
+
         private static FSound Music()
         {
             return (FSound)GameFixture.Private(typeof(ImprovedGame), ImprovedGame.Main, "BackgroundMusic");
@@ -132,11 +142,8 @@ namespace Tests
         {
             F.Run(() =>
             {
-                Root.PhaseStack.Clear();
-                Root.PushPhase(new MainMenuPhase());
-                Session s = GameFixture.NewSession(false);
-                MainPhase main = new MainPhase(s);
-                Root.PushPhase(main);
+                MainPhase main = MapOverMenu();
+                Session s = main.Session;
 
                 F.Press(main, Keys.F5);
                 Assert.Equal(s.RealTime, SaveLoad.LoadSession<Session>(2).RealTime);
@@ -248,11 +255,8 @@ namespace Tests
         {
             F.Run(() =>
             {
-                Root.PhaseStack.Clear();
-                Root.PushPhase(new MainMenuPhase());
-                Session s = GameFixture.NewSession(false);
-                MainPhase main = new MainPhase(s);
-                Root.PushPhase(main);
+                MainPhase main = MapOverMenu();
+                Session s = main.Session;
 
                 F.Press(main, Keys.Escape);
                 GamePhase menu = Assert.IsType<InGameMenuPhase>(Root.PhaseStack.Last());
