@@ -19,12 +19,7 @@ namespace Tests
         {
             Assert.Equal(120, Fother.Excel.Math.Fact(5));
             Assert.Equal(1, Fother.Excel.Math.Fact(1));
-        }
-
-        [Fact]
-        public void FactOfZeroThrowsOnTheEmptyList()
-        {
-            Assert.Throws<System.ArgumentException>(() => Fother.Excel.Math.Fact(0));
+            Assert.Equal(1, Fother.Excel.Math.Fact(0));
         }
     }
 }

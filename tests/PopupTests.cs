@@ -470,6 +470,23 @@ namespace Tests
                 var nightmare = (SchedulingEvent)Assert.Single(s.Events, e => e is SchedulingEvent);
                 Assert.Equal("Nightmare Night", nightmare.GetCaption());
                 Assert.Equal(5, nightmare.TurnsUntilExpiration);
+
+                // a Princess Aid, which no feat gates, comes every 25th turn
+                Festival aid = Festival.AllFestivals[0].Instantiate(0);
+                aid.Type = FestivalType.PrincessAid;
+                aid.Name = "Princess Aid";
+                Festival.AllFestivals.Add(aid);
+                try
+                {
+                    s.CurrentTurnNumber = 20;
+                    s.Rules.EndTurn();
+                    var aidEvent = (SchedulingEvent)Assert.Single(s.Events, e => e is SchedulingEvent && ((SchedulingEvent)e).GetCaption() == "Princess Aid");
+                    Assert.Equal(5, aidEvent.TurnsUntilExpiration);
+                }
+                finally
+                {
+                    Festival.AllFestivals.Remove(aid);
+                }
             });
         }
 

@@ -86,7 +86,7 @@ namespace PrincessCivilization
 			settings.ValidationEventHandler += new System.Xml.Schema.ValidationEventHandler(config_ValidationEventHandler);
 			
 			settings.XmlResolver = new XmlUrlResolver () ; // resolves the schema named in the file
-			var config = XmlReader.Create (AppContext.BaseDirectory + "RuntimeData/FriendshipProblems.xml", settings) ;
+			using var config = XmlReader.Create (AppContext.BaseDirectory + "RuntimeData/FriendshipProblems.xml", settings) ;
 			var doc = System.Xml.Linq.XDocument.Load( config ) ; 
 			
 			

@@ -32,7 +32,7 @@ namespace PrincessCivilization
 			settings.ValidationEventHandler += new System.Xml.Schema.ValidationEventHandler(config_ValidationEventHandler);
 			
 			settings.XmlResolver = new XmlUrlResolver () ; // resolves the schema named in the file
-			var config = XmlReader.Create (AppContext.BaseDirectory + "RuntimeData/Lore.xml", settings) ;
+			using var config = XmlReader.Create (AppContext.BaseDirectory + "RuntimeData/Lore.xml", settings) ;
 			var doc = System.Xml.Linq.XDocument.Load( config ) ;
 			
 			foreach( var lore in doc.Root.Elements() )

@@ -109,7 +109,7 @@ namespace PrincessCivilization
             settings.ValidationFlags |= System.Xml.Schema.XmlSchemaValidationFlags.ReportValidationWarnings;
             settings.ValidationEventHandler += new System.Xml.Schema.ValidationEventHandler(config_ValidationEventHandler);
             settings.XmlResolver = new XmlUrlResolver(); // resolves the schema named in the file
-            XmlReader reader = XmlReader.Create(AppContext.BaseDirectory + "RuntimeData/Festivals.xml", settings);
+            using XmlReader reader = XmlReader.Create(AppContext.BaseDirectory + "RuntimeData/Festivals.xml", settings);
 
             XDocument doc = XDocument.Load(reader);
             foreach (XElement elem in doc.Root.Elements())
@@ -137,6 +137,7 @@ namespace PrincessCivilization
             switch (Type)
             {
                 case FestivalType.SummerSunCelebration:
+                case FestivalType.PrincessAid:
                     return true;
                 case FestivalType.EquestriaGames:
                     return session.Feats[Feat.EquestriaGames];

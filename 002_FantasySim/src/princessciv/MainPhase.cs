@@ -359,6 +359,7 @@ namespace PrincessCivilization
                         {
                             line.ClickThroughPossible = true;
                             skipToNextLine();
+                            break;
                         }
                     }
                 }

@@ -8,12 +8,12 @@ namespace Fother.Excel
     {
         public static int Fact(int number)
         {
-            return Microsoft.FSharp.Collections.SeqModule.Reduce<int>(new FactReducer(), Microsoft.FSharp.Collections.SeqModule.ToList<int>(Microsoft.FSharp.Core.Operators.CreateSequence<int>(Microsoft.FSharp.Core.Operators.OperatorIntrinsics.RangeInt32(1, 1, number))));
+            return Microsoft.FSharp.Collections.SeqModule.Fold<int, int>(new FactReducer(), 1, Microsoft.FSharp.Collections.SeqModule.ToList<int>(Microsoft.FSharp.Core.Operators.CreateSequence<int>(Microsoft.FSharp.Core.Operators.OperatorIntrinsics.RangeInt32(1, 1, number))));
         }
 
         internal static int Factorial(int n)
         {
-            return Microsoft.FSharp.Collections.SeqModule.Reduce<int>(new FactorialReducer(), Microsoft.FSharp.Collections.SeqModule.ToList<int>(Microsoft.FSharp.Core.Operators.CreateSequence<int>(Microsoft.FSharp.Core.Operators.OperatorIntrinsics.RangeInt32(1, 1, n))));
+            return Microsoft.FSharp.Collections.SeqModule.Fold<int, int>(new FactorialReducer(), 1, Microsoft.FSharp.Collections.SeqModule.ToList<int>(Microsoft.FSharp.Core.Operators.CreateSequence<int>(Microsoft.FSharp.Core.Operators.OperatorIntrinsics.RangeInt32(1, 1, n))));
         }
 
         [Serializable]
@@ -25,7 +25,7 @@ namespace Fother.Excel
 
             public override int Invoke(int x, int y)
             {
-                return (x * y);
+                return checked(x * y);
             }
         }
 
@@ -64,7 +64,7 @@ namespace Fother.Excel
 
             public override int Invoke(int x, int y)
             {
-                return (x * y);
+                return checked(x * y);
             }
         }
 

@@ -428,6 +428,7 @@ namespace PrincessCivilization
 			{
 				var evt = this.EventsHappening[i];
 				evt.ProcessedFor += elapsedSeconds;
+				var step = elapsedSeconds - Math.Max(0f, evt.ProcessedFor - evt.Length); // no further than the event's end
 
 				if (evt.ProcessedFor > evt.Length)
 				{
@@ -439,27 +440,27 @@ namespace PrincessCivilization
 				switch (evt.Type)
 				{
 					case CinematicEventType.FadeIn:
-						evt.Picture.Alpha += mult2 * elapsedSeconds;
+						evt.Picture.Alpha += mult2 * step;
 						if (evt.Picture.Alpha > 1f)
 							evt.Picture.Alpha = 1f;
 						break;
 
 					case CinematicEventType.FadeOut:
-						evt.Picture.Alpha -= mult2 * elapsedSeconds;
+						evt.Picture.Alpha -= mult2 * step;
 						if (evt.Picture.Alpha < 0f)
 							evt.Picture.Alpha = 0.0f;
 						break;
 
 					case CinematicEventType.ZoomIn:
-						evt.Picture.Zoom += evt.Strength * elapsedSeconds;
+						evt.Picture.Zoom += evt.Strength * step;
 						break;
 
 					case CinematicEventType.ZoomOut:
-						evt.Picture.Zoom -= evt.Strength * elapsedSeconds;
+						evt.Picture.Zoom -= evt.Strength * step;
 						break;
 
 					case CinematicEventType.MoveTo:
-						evt.Picture.OffsetPercentage += evt.Vector * elapsedSeconds;
+						evt.Picture.OffsetPercentage += evt.Vector * step;
 						break;
 				}
 			}

@@ -75,7 +75,7 @@ You may now mop up the remaining quests. The final quest you should receive is "
 
 We hope you enjoyed playing Princess Civilization as much as we did making it. We'll be grateful for any comments you make through the ""Submit Feedback"" button in the top right corner.
 
-Total Turns Played: " + session.CurrentTurnNumber + Environment.NewLine + "Total Time Spent: " + session.PlayTime.Hours + " hours, " + session.PlayTime.Minutes + " minutes"
+Total Turns Played: " + session.CurrentTurnNumber + Environment.NewLine + "Total Time Spent: " + (int)session.PlayTime.TotalHours + " hours, " + session.PlayTime.Minutes + " minutes"
                     );
                 session.Letters.AddFirst(letter);
                 session.Rules.TriggerInterventionEvent(new LetterEvent("Congratulations Letter", letter));

@@ -179,7 +179,7 @@ namespace PrincessCivilization
             settings.ValidationEventHandler += new ValidationEventHandler(config_ValidationEventHandler);
 
             settings.XmlResolver = new XmlUrlResolver(); // resolves the schema named in the file
-            XmlReader reader = XmlReader.Create(AppContext.BaseDirectory + "RuntimeData/Quests.xml", settings);
+            using XmlReader reader = XmlReader.Create(AppContext.BaseDirectory + "RuntimeData/Quests.xml", settings);
             XDocument doc = XDocument.Load(reader);
 
             foreach (XElement quest_element in doc.Root.Elements())
