@@ -17,7 +17,6 @@ namespace Auxiliary
             UpperLeft = Left,
             CenterLeftY = Left,
             Center = 1,
-            Centered = Center,
             CENTERED = Center,
             Middle = Center,
             CenterX = Center,

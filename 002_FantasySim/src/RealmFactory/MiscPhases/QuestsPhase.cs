@@ -21,7 +21,7 @@ namespace PrincessCivilization
             var bgcol = Data.Alpha(Data.BackgroundColor, this.AlphaInt);
 
             Primitives.DrawAndFillRoundedRectangle(area, bgcol, Color.FromNonPremultiplied(0, 0, 0, this.AlphaInt));
-            Primitives.DrawMultiLineText(Version.i("QUESTS", "QUESTS"), new Rectangle(area.X, area.Y, area.Width, 40), AlphaBlack, Data.FontBold, Auxiliary.Primitives.TextAlignment.Centered);
+            Primitives.DrawMultiLineText(Version.i("QUESTS", "QUESTS"), new Rectangle(area.X, area.Y, area.Width, 40), AlphaBlack, Data.FontBold, Auxiliary.Primitives.TextAlignment.Center);
 
             string hoverInformation = "";
 
