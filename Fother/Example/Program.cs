@@ -1,4 +1,4 @@
-// Example for the Fother library: dotnet run --project 001_Fother/Example -- <length> <number>
+// Example for the Fother library: dotnet run --project Fother/Example -- <length> <number>
 using System;
 
 int length = int.Parse(args[0]);
