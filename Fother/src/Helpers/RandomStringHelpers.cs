@@ -15,9 +15,9 @@ namespace Helpers
             {
             }
 
-            public override string Invoke(string accumulator, char @char)
+            public override string Invoke(string accumulator, char character)
             {
-                return (accumulator + @char);
+                return (accumulator + character);
             }
         }
 
@@ -134,9 +134,9 @@ namespace Helpers
             {
             }
 
-            public override char Invoke(int @int)
+            public override char Invoke(int index)
             {
-                return "abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789"[@int];
+                return "abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789"[index];
             }
         }
     }
