@@ -378,7 +378,7 @@ namespace PrincessCivilization
 				}
 				Primitives.DrawMultiLineText(this.CurrentSubtitleText,
 										 new Rectangle(textRect.X + 10, textRect.Y + 30, textRect.Width - 20, textRect.Height - 40),
-										 Color.Black, Data.FontNormal, Primitives.TextAlignment.Justify);
+										 Color.Black, Data.FontNormal, Primitives.TextAlignment.Justified);
 			}
 
 			Primitives.FillRectangle(new Rectangle(0, 0, Root.ScreenWidth, screenRect.Y), Color.Black);
@@ -390,10 +390,9 @@ namespace PrincessCivilization
 			//Shows a tip when the cinematic begins and also at the player's request.
 			if ((diference.TotalSeconds >= 1 && diference.TotalSeconds < 5) || kTipEndsWhen > DateTime.Now)
 			{
-				Primitives.TextAlignment alignment = Primitives.TextAlignment.Center;
 				Primitives.DrawMultiLineText("Press [K] to skip this cutscene.",
-										 new Rectangle(0, screenRect.Y, Root.ScreenWidth, 40), Color.Black, (SpriteFont)null,
-										 alignment);
+										 new Rectangle(0, screenRect.Y, Root.ScreenWidth, 40), Color.Black, null,
+										 Primitives.TextAlignment.Center);
 
 			}
 
@@ -418,11 +417,11 @@ namespace PrincessCivilization
 				CinematicSound.Channel.setPosition(position + (uint)((int)(elapsedSeconds * 4f * 1000)), TIMEUNIT.MS);
 				elapsedSeconds = elapsedSeconds * 5;
 			}
-			uint tmye = 0;
-			CinematicSound.Channel.getPosition(ref tmye, TIMEUNIT.MS);
-			float cneww = ((int)tmye) / 1000f;
-			elapsedSeconds = cneww - this.timeDuringLastUpdate;
-			this.timeDuringLastUpdate = cneww; this.CurrentTime = cneww;
+			uint soundPosition = 0;
+			CinematicSound.Channel.getPosition(ref soundPosition, TIMEUNIT.MS);
+			float soundTime = ((int)soundPosition) / 1000f;
+			elapsedSeconds = soundTime - this.timeDuringLastUpdate;
+			this.timeDuringLastUpdate = soundTime; this.CurrentTime = soundTime;
 
 			for (int i = this.EventsHappening.Count() - 1; i >= 0; i--)
 			{
@@ -436,17 +435,17 @@ namespace PrincessCivilization
 					this.EventsHappening.RemoveAt(i);
 				}
 
-				var mult2 = 1.0f / evt.Length;
+				var fadeRate = 1.0f / evt.Length;
 				switch (evt.Type)
 				{
 					case CinematicEventType.FadeIn:
-						evt.Picture.Alpha += mult2 * step;
+						evt.Picture.Alpha += fadeRate * step;
 						if (evt.Picture.Alpha > 1f)
 							evt.Picture.Alpha = 1f;
 						break;
 
 					case CinematicEventType.FadeOut:
-						evt.Picture.Alpha -= mult2 * step;
+						evt.Picture.Alpha -= fadeRate * step;
 						if (evt.Picture.Alpha < 0f)
 							evt.Picture.Alpha = 0.0f;
 						break;

@@ -134,12 +134,12 @@ namespace PrincessCivilization
             BackgroundMusic.Play(-1);
             
             BackgroundMusicTracks.Add(BackgroundMusic);
-            FSound tempPlease2 = Audio.LoadSoundFromAudioSubfolder("FluttershysBallad");
-            tempPlease2.Volume = 0.1f;
-            BackgroundMusicTracks.Add(tempPlease2);
-            FSound tempPlease3 = Audio.LoadSoundFromAudioSubfolder("PrincessTwilightOrchestralBig");
-            tempPlease3.Volume = 0.1f;
-            BackgroundMusicTracks.Add(tempPlease3);
+            FSound balladTrack = Audio.LoadSoundFromAudioSubfolder("FluttershysBallad");
+            balladTrack.Volume = 0.1f;
+            BackgroundMusicTracks.Add(balladTrack);
+            FSound orchestralTrack = Audio.LoadSoundFromAudioSubfolder("PrincessTwilightOrchestralBig");
+            orchestralTrack.Volume = 0.1f;
+            BackgroundMusicTracks.Add(orchestralTrack);
         }
 
         protected override void Update(GameTime gameTime)
@@ -171,7 +171,7 @@ namespace PrincessCivilization
 
                 if (!BackgroundMusic.IsPlaying)
                 {
-                    FSound nextTrackTime = null;
+                    FSound nextTrack = null;
 
                     bool thisWasTrack = false;
 
@@ -179,7 +179,7 @@ namespace PrincessCivilization
                     {
                         if (thisWasTrack)
                         {
-                            nextTrackTime = track;
+                            nextTrack = track;
                             break;
                         }
 
@@ -191,12 +191,12 @@ namespace PrincessCivilization
                     }
 
                     // not found => the current track is unknown => add reference from null to default and play that
-                    if (nextTrackTime == null)
+                    if (nextTrack == null)
                     {
-                        nextTrackTime = BackgroundMusicTracks[0];
+                        nextTrack = BackgroundMusicTracks[0];
                     }
 
-                    BackgroundMusic = nextTrackTime;
+                    BackgroundMusic = nextTrack;
                     BackgroundMusic.Play(-1);
                 }
             }
@@ -540,11 +540,11 @@ namespace PrincessCivilization
                 
                 Primitives.DrawMultiLineText(Letter.Headline, new Rectangle(PanelBounds.X, PanelBounds.Y, PanelBounds.Width, 40),
                                              AlphaBlack,
-                                             Data.FontBold, Primitives.TextAlignment.CENTERED);
+                                             Data.FontBold, Primitives.TextAlignment.Center);
                 
                 Primitives.DrawMultiLineText(Letter.Contents, new Rectangle(PanelBounds.X + 10, PanelBounds.Y + 50, PanelBounds.Width - 20, PanelBounds.Height - 150),
                                              AlphaBlack,
-                                             Data.FontNormal, Primitives.TextAlignment.RIGHT);
+                                             Data.FontNormal, Primitives.TextAlignment.Right);
                 
                 if (Event != null)
                     UI.DrawButton("OK",

@@ -23,10 +23,10 @@ namespace PrincessCivilization
 
 			y += 40;
 
-			UI.DrawButton("Load Game", new Rectangle(rectPhase.X + 100, y, 300, 40), () => { bool loading = true; Root.PushPhase(new SaveLoadPhase(loading)); },
+			UI.DrawButton("Load Game", new Rectangle(rectPhase.X + 100, y, 300, 40), () => Root.PushPhase(new SaveLoadPhase(true)),
 				"Reload one of your old saved games.", ButtonStyle.Regular, false, false, false, AlphaInt);
 			y += 40;
-			UI.DrawButton("Save Game", new Rectangle(rectPhase.X + 100, y, 300, 40), () => { bool loading = false; Root.PushPhase(new SaveLoadPhase(loading)); },
+			UI.DrawButton("Save Game", new Rectangle(rectPhase.X + 100, y, 300, 40), () => Root.PushPhase(new SaveLoadPhase(false)),
 				"Save files are located in your user AppData folder.", ButtonStyle.Regular, false, false, false, AlphaInt);
 			y += 40;
 

@@ -13,8 +13,7 @@ namespace PrincessCivilization
         {
             Auxiliary.Primitives.FillRectangle(Auxiliary.Root.Screen, Data.BackgroundColor);
             sb.Draw(Data.MLGD, new Rectangle(Auxiliary.Root.ScreenWidth / 2 - 228, Auxiliary.Root.ScreenHeight / 2 - 120, 456, 240), Color.White);
-            Auxiliary.Primitives.TextAlignment ta = Auxiliary.Primitives.TextAlignment.Center;
-            Auxiliary.Primitives.DrawMultiLineText("Press any key to proceed to the main menu.", new Rectangle(0, Auxiliary.Root.ScreenHeight - 100, Auxiliary.Root.ScreenWidth, 100), Color.Black, null, ta);
+            Auxiliary.Primitives.DrawMultiLineText("Press any key to proceed to the main menu.", new Rectangle(0, Auxiliary.Root.ScreenHeight - 100, Auxiliary.Root.ScreenWidth, 100), Color.Black, null, Auxiliary.Primitives.TextAlignment.Center);
         }
         public override void Initialize(Microsoft.Xna.Framework.Game game)
         {

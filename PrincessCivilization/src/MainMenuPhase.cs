@@ -47,7 +47,7 @@ namespace PrincessCivilization
             UI.DrawButton("New Free Game", new Rectangle(x, y, 354, 60), () => startNewGame(false),
                 "Rule the kingdom freely, without the story and its quests.", ButtonStyle.Regular, true);
             y += 64;
-            UI.DrawButton("Load Game", new Rectangle(x, y, 354, 60), () => { bool loading = true; Root.PushPhase(new SaveLoadPhase(loading)); },
+            UI.DrawButton("Load Game", new Rectangle(x, y, 354, 60), () => Root.PushPhase(new SaveLoadPhase(true)),
                 "Continue one of your saved games.", ButtonStyle.Regular, true);
             y += 64;
             UI.DrawButton("Cinematics", new Rectangle(x, y, 354, 60), () => Root.PushPhase(new CinematicsChoosePhase()),

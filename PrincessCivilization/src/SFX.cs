@@ -41,8 +41,7 @@ namespace PrincessCivilization
             else
             {
                 bool playing = false;
-                Channel play = SFXInProgress;
-                play.isPlaying(ref playing);
+                SFXInProgress.isPlaying(ref playing);
                 if (!playing)
                 {
                     ready = true;

@@ -85,12 +85,12 @@ namespace PrincessCivilization
             session.RealTime = DateTime.Now;
             if (SaveLoad.SaveSession(session, slot))
             {
-                Root.SendToast("Your game has been saved (" + slotName(slot) + ").", default(Color?), 5, GUIIcon.Success);
+                Root.SendToast("Your game has been saved (" + slotName(slot) + ").", null, 5, GUIIcon.Success);
                 BeginFade();
             }
             else
             {
-                Root.SendToast("We could not save the game.", default(Color?), 5, GUIIcon.Warning);
+                Root.SendToast("We could not save the game.", null, 5, GUIIcon.Warning);
             }
         }
 
@@ -106,7 +106,7 @@ namespace PrincessCivilization
                 Root.PhaseStack[i].Destruct(ImprovedGame.Main);
             }
             Root.PushPhase(new MainPhase(loaded));
-            Root.SendToast("Game loaded (" + slotName(slot) + ", turn " + loaded.CurrentTurnNumber + ").", default(Color?), 5, GUIIcon.Success);
+            Root.SendToast("Game loaded (" + slotName(slot) + ", turn " + loaded.CurrentTurnNumber + ").", null, 5, GUIIcon.Success);
         }
 
         public override void Update(Game game, float elapsedSeconds)

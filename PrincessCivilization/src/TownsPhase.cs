@@ -36,7 +36,7 @@ namespace PrincessCivilization
 
 
             Primitives.DrawMultiLineText("TOWNS", new Rectangle(bubble.X, bubble.Y, bubble.Width, 40), AlphaBlack,
-                Data.FontBold, Primitives.TextAlignment.Middle);
+                Data.FontBold, Primitives.TextAlignment.Center);
 
             int top = bubble.Y + 50;
 
@@ -68,7 +68,7 @@ namespace PrincessCivilization
                 sb.Draw(Data.ElementTextures[enums[i]], smallerBox, AlphaWhite);
 
                 Primitives.DrawMultiLineText(Version.ElementName(enums[i]), new Rectangle(smallerBox.X, smallerBox.Bottom, smallerBox.Width, 30), AlphaBlack,
-                    Data.FontMidiBold, Primitives.TextAlignment.Middle);
+                    Data.FontMidiBold, Primitives.TextAlignment.Center);
 
             }
             int y = top + 130;
@@ -118,10 +118,9 @@ namespace PrincessCivilization
             UI.DrawCheckbox("Show only excess elements", new Rectangle(bubble.X + 10, bubble.Bottom - 50, bubble.Width - 230, 40),
                 showExcess, delegate(bool b) { this.showExcess = b; },
                 "Show only elements in excess of what the town needs to advance a level.", AlphaInt);
-            int alphaInt = AlphaInt;
             UI.DrawButton("Return", new Rectangle(bubble.Right - 220, bubble.Bottom - 60, UI.SMALL_WIDTH, 40),
                 () => { BeginFade(); },
-                "[Esc] Resume", ButtonStyle.Regular, false, false, false, alphaInt);
+                "[Esc] Resume", ButtonStyle.Regular, false, false, false, AlphaInt);
                 DrawTooltip();
         }
         private void SortBy(Elements what)

@@ -17,16 +17,12 @@ namespace Auxiliary
             UpperLeft = Left,
             CenterLeftY = Left,
             Center = 1,
-            CENTERED = Center,
-            Middle = Center,
             CenterX = Center,
             CenterLeftX = 2,
             CenterRightX = 3,
             Justified = 4,
-            Justify = Justified,
             CenterJustified = Justified,
-            Right = 5,
-            RIGHT = Right
+            Right = 5
         }
 
         private const int CornerRadius = 8;

@@ -14,31 +14,25 @@ namespace PrincessCivilization.Phases
 
 
             Primitives.DrawMultiLineText("CINEMATICS", new Rectangle(bubble.X, bubble.Y, bubble.Width, 40), AlphaBlack,
-                Data.FontBold, Primitives.TextAlignment.Middle);
+                Data.FontBold, Primitives.TextAlignment.Center);
 
-            int alphaInt = AlphaInt;
             UI.DrawButton("Chapter 1: Behold, Princess Twilight Sparkle", new Rectangle(bubble.X + 10, bubble.Y + 70, bubble.Width - 20, 40),
-                delegate { Root.PushPhase(new CinematicPhase(CinematicID.Prologue, game.Content));  }, "Watch this video", ButtonStyle.Regular, false, false, false, alphaInt);
+                delegate { Root.PushPhase(new CinematicPhase(CinematicID.Prologue, game.Content));  }, "Watch this video", ButtonStyle.Regular, false, false, false, AlphaInt);
 
-            int alphaInt2 = AlphaInt;
             UI.DrawButton("Chapter 2: Night of the Falling Stars", new Rectangle(bubble.X + 10, bubble.Y + 70 + 40, bubble.Width - 20, 40),
-                delegate { Root.PushPhase(new CinematicPhase(CinematicID.Chapter2Intro, game.Content)); }, "Watch this video (spoiler warning!)", ButtonStyle.Regular, false, false, false, alphaInt2);
+                delegate { Root.PushPhase(new CinematicPhase(CinematicID.Chapter2Intro, game.Content)); }, "Watch this video (spoiler warning!)", ButtonStyle.Regular, false, false, false, AlphaInt);
 
-            int alphaInt3 = AlphaInt;
             UI.DrawButton("Chapter 3: True Friends", new Rectangle(bubble.X + 10, bubble.Y + 70 + 80, bubble.Width - 20, 40),
-                delegate { Root.PushPhase(new CinematicPhase(CinematicID.Chapter3Intro, game.Content)); }, "Watch this video (spoiler warning!)", ButtonStyle.Regular, false, false, false, alphaInt3);
+                delegate { Root.PushPhase(new CinematicPhase(CinematicID.Chapter3Intro, game.Content)); }, "Watch this video (spoiler warning!)", ButtonStyle.Regular, false, false, false, AlphaInt);
 
-            int alphaInt4 = AlphaInt;
             UI.DrawButton("Ending: Friendship is Magic", new Rectangle(bubble.X + 10, bubble.Y + 70 + 120, bubble.Width - 20, 40),
-                delegate { Root.PushPhase(new CinematicPhase(CinematicID.Ending, game.Content)); }, "Watch this video (spoiler warning!)", ButtonStyle.Regular, false, false, false, alphaInt4);
-            int alphaInt5 = AlphaInt;
+                delegate { Root.PushPhase(new CinematicPhase(CinematicID.Ending, game.Content)); }, "Watch this video (spoiler warning!)", ButtonStyle.Regular, false, false, false, AlphaInt);
             UI.DrawButton("Bonus: \"And Chaos Will Come\"", new Rectangle(bubble.X + 10, bubble.Y + 70 + 160, bubble.Width - 20, 40),
-                delegate { Root.PushPhase(new CinematicPhase(CinematicID.AndChaosWillCome, game.Content)); }, "Watch this video", ButtonStyle.Regular, false, false, false, alphaInt5);
+                delegate { Root.PushPhase(new CinematicPhase(CinematicID.AndChaosWillCome, game.Content)); }, "Watch this video", ButtonStyle.Regular, false, false, false, AlphaInt);
 
-            int alphaInt6 = AlphaInt;
             UI.DrawButton("Return", new Rectangle(bubble.Right - 220, bubble.Bottom - 60, 200, 40),
                 () => { BeginFade(); },
-                "[Esc] Resume", ButtonStyle.Regular, false, false, false, alphaInt6);
+                "[Esc] Resume", ButtonStyle.Regular, false, false, false, AlphaInt);
             DrawTooltip();
         }
     }
