@@ -48,7 +48,7 @@ public void RevealTilesAroundTown(Tile townTopLeftCorner)
 
 internal void ExecuteQuestActions(Quest quest, List<QuestAction> list)
 {
-Letter q;
+Letter letter;
     foreach (var action in list)
     {
         switch (action.ID)
@@ -88,10 +88,10 @@ Letter q;
         }
     }
     s = header + Environment.NewLine + s;
-    q = new Letter(action.Caption, s);
+    letter = new Letter(action.Caption, s);
 
-    Session.Letters.AddFirst(q);
-    TriggerInterventionEvent(new LetterEvent("Task Completion", q));
+    Session.Letters.AddFirst(letter);
+    TriggerInterventionEvent(new LetterEvent("Task Completion", letter));
 }
 break;
             case QuestActionID.XP:
@@ -104,8 +104,7 @@ break;
             Session.Lines.Enqueue(new Line(action.Speaker, action.Sentence, action.AssociatedQuest, action.LineID, action.ClickThroughable, (action.LineSoundFile == "" ? "" : "Audio/va/" + action.LineSoundFile + ".mp3")));break;
             case QuestActionID.Debug:
                 {
-                GUIIcon icon = GUIIcon.Information;
-                Root.SendToast(action.Sentence, new Nullable<Color>(), 5f, icon);
+                Root.SendToast(action.Sentence, null, 5f, GUIIcon.Information);
                 }
                 break;
             default:
@@ -279,7 +278,7 @@ break;
 
 
         //Step 4: Refresh explorers
-        foreach (var pony in Session.Ponies) { pony.MovementEnergy = 60; pony.Fresh = true; }
+        foreach (var pony in Session.Ponies) { pony.MovementEnergy = Pony.MAXIMUM_ENERGY; pony.Fresh = true; }
 
         //Step 5: Advance event timers
         foreach (var e in Session.Events) { if (e is TimedEvent) (e as TimedEvent).TurnsUntilExpiration--; }
@@ -320,18 +319,15 @@ break;
                 }
             }
             Session.SetEndOfTurnWarningIfAppropriate();
-            Session Newer = SaveLoad.LoadSession<Session>(0), Older = SaveLoad.LoadSession<Session>(1);
+            Session autosave0 = SaveLoad.LoadSession<Session>(0), autosave1 = SaveLoad.LoadSession<Session>(1);
             int slot;
-            if (Newer == null) slot = 0;
-            else if (Older == null) slot = 1;
-            else if (Newer.RealTime < Older.RealTime) slot = 0;
+            if (autosave0 == null) slot = 0;
+            else if (autosave1 == null) slot = 1;
+            else if (autosave0.RealTime < autosave1.RealTime) slot = 0;
             else slot = 1;
             Session.RealTime = DateTime.Now;
             if (SaveLoad.SaveSession(Session, slot)) return;
-            {
-                GUIIcon icon = GUIIcon.Error;
-                Root.SendToast("Failed to autosave game. Saving manually will probably crash game and generate error report.", new Nullable<Color>(Color.DarkRed), 5f, icon);
-            }
+            Root.SendToast("Failed to autosave game. Saving manually will probably crash game and generate error report.", Color.DarkRed, 5f, GUIIcon.Error);
         }
     }
 
@@ -342,10 +338,7 @@ break;
 
     private void DraconequusStartOfTurn(Pony draconequus)
     {
-        {
-            GUIIcon icon = GUIIcon.None;
-            Root.SendToast("TODO: Moving draconequus " + draconequus.Name, new Nullable<Color>(), 5f, icon);
-        }
+        Root.SendToast("TODO: Moving draconequus " + draconequus.Name, null, 5f, GUIIcon.None);
     }
 
     private void GiveTips(int currentTurn, int sinceChapter2)
@@ -672,10 +665,7 @@ break;
                 return;
             }
         }
-        {
-            GUIIcon icon = GUIIcon.Warning;
-            Root.SendToast(Version.i("A pony was not trained because of insufficient space in " + town.Name, "A unit was not created because of insufficient space near " + town.Name), new Nullable<Color>(), 5f, icon);
-        }
+        Root.SendToast(Version.i("A pony was not trained because of insufficient space in " + town.Name, "A unit was not created because of insufficient space near " + town.Name), null, 5f, GUIIcon.Warning);
     }
 
     private void SpawnDraconequus(Tile randomRock)
@@ -701,10 +691,7 @@ break;
                 return;
             }
         }
-        {
-            GUIIcon icon = GUIIcon.Warning;
-            Root.SendToast("A draconequus was not spawned because of insufficient space near a meteorite.", new Nullable<Color>(), 5f, icon);
-        }
+        Root.SendToast("A draconequus was not spawned because of insufficient space near a meteorite.", null, 5f, GUIIcon.Warning);
     }
 
     private void SpawnAtCoordinates(Elements elementWorn, int elementAmount, Tile tile)
@@ -718,7 +705,7 @@ break;
             tile
         );
         pony.Fresh = true;
-        pony.MovementEnergy = 60;
+        pony.MovementEnergy = Pony.MAXIMUM_ENERGY;
         Session.Ponies.Add(pony);
     }
 
@@ -790,8 +777,7 @@ break;
         }
         catch (Exception)
         {
-            GUIIcon icon = GUIIcon.Error;
-            Root.SendToast("PROGRAMMING ERROR! Friendship problem could not be triggered.", new Nullable<Color>(), 5f, icon);
+            Root.SendToast("PROGRAMMING ERROR! Friendship problem could not be triggered.", null, 5f, GUIIcon.Error);
         }
     }
 
@@ -864,8 +850,7 @@ break;
             }
             catch
             {
-            GUIIcon icon = GUIIcon.Error;
-            Root.SendToast("Missing sound file. No sound played.", new Nullable<Color>(), 5f, icon);
+            Root.SendToast("Missing sound file. No sound played.", null, 5f, GUIIcon.Error);
             }
         }
     }
@@ -997,7 +982,7 @@ break;
                 {
                     foreach (var virtue in (HighVirtue[])Enum.GetValues(typeof(HighVirtue)))
                     {
-                        GainHighVirtue(virtue,MEADOW_MONEY_PER_LEVEL_PER_POPULATION_PER_TURN);
+                        GainHighVirtue(virtue,100);
                     }
                     foreach (var town in Session.Towns)
                     {

@@ -386,7 +386,7 @@ namespace PrincessCivilization {
         public void ExtractElementAura(Pony pony)
         {
             pony.ElementWorn = pony.OccupiedTile.Element;
-            pony.ElementAmount = HIGH_VIRTUE_DEFAULT;
+            pony.ElementAmount = 50;
             pony.OccupiedTile.Type = TileType.Meadow;
             if (pony == this.SelectedActor) { Pathfinding.RecalculatePathfinding(this, pony); }
         }
@@ -436,12 +436,12 @@ namespace PrincessCivilization {
             this.CompleteQuest(tutorial);
         }
 
-        internal void QuestReachFlag(Quest qBoldlyGo, string flag)
+        internal void QuestReachFlag(Quest quest, string flag)
         {
-            if (!qBoldlyGo.FlagsReceived.Contains(flag))
+            if (!quest.FlagsReceived.Contains(flag))
             {
-                qBoldlyGo.FlagsReceived.Add(flag);
-                this.Rules.ExecuteQuestActions(qBoldlyGo, qBoldlyGo.OnFlagComplete[flag]);
+                quest.FlagsReceived.Add(flag);
+                this.Rules.ExecuteQuestActions(quest, quest.OnFlagComplete[flag]);
             }
         }
 
