@@ -207,22 +207,20 @@ namespace PrincessCivilization
             if (questTile.UnderlyingTile.Type == TileType.ZecorasHut)
             {
                 zecorahut = questTile.UnderlyingTile;
-                bool alpha = questTile.UnderlyingTile.WalkableNeighbours.Any(tile => tile.Occupant != null && tile.Occupant.IsElementBearer && tile.Occupant.ElementWorn == Elements.Generosity);
-                bool beta = questTile.UnderlyingTile.WalkableNeighbours.Any(tile => tile.Occupant != null && tile.Occupant.IsElementBearer && tile.Occupant.ElementWorn == Elements.Kindness);
+                bool generosityBearerAdjacent = questTile.UnderlyingTile.WalkableNeighbours.Any(tile => tile.Occupant != null && tile.Occupant.IsElementBearer && tile.Occupant.ElementWorn == Elements.Generosity);
+                bool kindnessBearerAdjacent = questTile.UnderlyingTile.WalkableNeighbours.Any(tile => tile.Occupant != null && tile.Occupant.IsElementBearer && tile.Occupant.ElementWorn == Elements.Kindness);
                 if (Session.Quests.Find(q => q.ID == QuestID.Chapter2_Rarity && !q.Completed) != null)
                 {
-                    if (alpha)
+                    if (generosityBearerAdjacent)
                     {
-                        bool can = true;
-                        UI.DrawButton("Give elements of Generosity to Zecora", new Rectangle(titlebg.X + 20, titlebg.Y + 5, 200, 80), nonEvilEnchantress, "Give adjacent elements of Generosity to Zecora.", ButtonStyle.Regular, can);
+                        UI.DrawButton("Give elements of Generosity to Zecora", new Rectangle(titlebg.X + 20, titlebg.Y + 5, 200, 80), nonEvilEnchantress, "Give adjacent elements of Generosity to Zecora.", ButtonStyle.Regular, true);
                     }
                 }
                 if (Session.Quests.Find(q => q.ID == QuestID.Chapter3_ToutesCesMerveilles && !q.Completed) != null)
                 {
-                    if (beta)
+                    if (kindnessBearerAdjacent)
                     {
-                        bool can = true;
-                        UI.DrawButton("Suggérer aux poneys d'aider Zécora", new Rectangle(titlebg.X + 20, titlebg.Y + 85, 200, 80), toutesMerveilles, "Give adjacent elements of Kindness to Zecora.", ButtonStyle.Regular, can);
+                        UI.DrawButton("Suggérer aux poneys d'aider Zécora", new Rectangle(titlebg.X + 20, titlebg.Y + 85, 200, 80), toutesMerveilles, "Give adjacent elements of Kindness to Zecora.", ButtonStyle.Regular, true);
                     }
                 }
             }
@@ -230,13 +228,12 @@ namespace PrincessCivilization
             if (questTile.UnderlyingTile.Type == TileType.ExtradimensionalPortal)
             {
                 portal = questTile.UnderlyingTile;
-                bool gamma = questTile.UnderlyingTile.WalkableNeighbours.Any(tile => tile.Occupant != null && tile.Occupant.IsElementBearer && tile.Occupant.ElementWorn == Elements.Loyalty);
+                bool loyaltyBearerAdjacent = questTile.UnderlyingTile.WalkableNeighbours.Any(tile => tile.Occupant != null && tile.Occupant.IsElementBearer && tile.Occupant.ElementWorn == Elements.Loyalty);
                 if (Session.Quests.Find(q => q.ID == QuestID.Chapter3_IKnowThatHumansExist && !q.Completed) != null)
                 {
-                    if (gamma)
+                    if (loyaltyBearerAdjacent)
                     {
-                        bool can = true;
-                        UI.DrawButton("Greet Lyra's friend", new Rectangle(titlebg.X + 20, titlebg.Y + 5, 200, 80), iKnowThatHumans, "Have these bearers of Loyalty greet Lyra's friend.", ButtonStyle.Regular, can);
+                        UI.DrawButton("Greet Lyra's friend", new Rectangle(titlebg.X + 20, titlebg.Y + 5, 200, 80), iKnowThatHumans, "Have these bearers of Loyalty greet Lyra's friend.", ButtonStyle.Regular, true);
                     }
                 }
             }
@@ -249,10 +246,10 @@ namespace PrincessCivilization
 
         private void iKnowThatHumans()
         {
-            Tile alpha2 = portal.WalkableNeighbours.FirstOrDefault(tile => tile.Occupant != null && tile.Occupant.IsElementBearer && tile.Occupant.ElementWorn == Elements.Loyalty);
-            if (alpha2 != null)
+            Tile bearerTile = portal.WalkableNeighbours.FirstOrDefault(tile => tile.Occupant != null && tile.Occupant.IsElementBearer && tile.Occupant.ElementWorn == Elements.Loyalty);
+            if (bearerTile != null)
             {
-                Pony pone = alpha2.Occupant;
+                Pony pone = bearerTile.Occupant;
                 Session.Ponies.Remove(pone);
                 pone.OccupiedTile.Occupant = null;
                 Quest quest = Session.Quests.Find(q => q.ID == QuestID.Chapter3_IKnowThatHumansExist);
@@ -262,10 +259,10 @@ namespace PrincessCivilization
 
         private void nonEvilEnchantress()
         {
-            Tile alpha = zecorahut.WalkableNeighbours.FirstOrDefault(tile => tile.Occupant != null && tile.Occupant.IsElementBearer && tile.Occupant.ElementWorn == Elements.Generosity);
-            if (alpha != null)
+            Tile bearerTile = zecorahut.WalkableNeighbours.FirstOrDefault(tile => tile.Occupant != null && tile.Occupant.IsElementBearer && tile.Occupant.ElementWorn == Elements.Generosity);
+            if (bearerTile != null)
             {
-                Pony pone = alpha.Occupant;
+                Pony pone = bearerTile.Occupant;
                 Session.Ponies.Remove(pone);
                 pone.OccupiedTile.Occupant = null;
                 Quest quest = Session.Quests.Find(q => q.ID == QuestID.Chapter2_Rarity);
@@ -275,10 +272,10 @@ namespace PrincessCivilization
 
         private void toutesMerveilles()
         {
-            Tile alpha = zecorahut.WalkableNeighbours.FirstOrDefault(tile => tile.Occupant != null && tile.Occupant.IsElementBearer && tile.Occupant.ElementWorn == Elements.Kindness);
-            if (alpha != null)
+            Tile bearerTile = zecorahut.WalkableNeighbours.FirstOrDefault(tile => tile.Occupant != null && tile.Occupant.IsElementBearer && tile.Occupant.ElementWorn == Elements.Kindness);
+            if (bearerTile != null)
             {
-                Pony pone = alpha.Occupant;
+                Pony pone = bearerTile.Occupant;
                 Session.Ponies.Remove(pone);
                 pone.OccupiedTile.Occupant = null;
                 Quest quest = Session.Quests.Find(q => q.ID == QuestID.Chapter3_ToutesCesMerveilles);
@@ -459,37 +456,37 @@ namespace PrincessCivilization
             Primitives.FillRectangle(new Rectangle(rightPanel.X - 1, rightPanel.Y, 2, rightPanel.Height), Color.Black); // little edge effect
 
             // buttons
-            int x = 10;
+            int panelY = 10;
 
             // top row 1: menu, feedback
-            UI.DrawButton("Menu", new Rectangle(rightPanel.X + 3, x, 354, 35), gotoInGameMenu, "[Esc] Bring up an in-game menu to save, load or quit game.");
+            UI.DrawButton("Menu", new Rectangle(rightPanel.X + 3, panelY, 354, 35), gotoInGameMenu, "[Esc] Bring up an in-game menu to save, load or quit game.");
            
-            x += 37;
-            UI.DrawButton("Submit Feedback", new Rectangle(rightPanel.X + 3, x, 354, 35), gotoSubmitFeedback, "Bring up an in-game form where you can submit feedback to the game authors.");
+            panelY += 37;
+            UI.DrawButton("Submit Feedback", new Rectangle(rightPanel.X + 3, panelY, 354, 35), gotoSubmitFeedback, "Bring up an in-game form where you can submit feedback to the game authors.");
                 
-            x += 37;
+            panelY += 37;
             
             // top row 2: quests
-            UI.DrawButton("Quests", new Rectangle(rightPanel.X + 3 + 0 * 118, x, 118, 35), gotoQuestsMenu, "[Q] View the tasks you must complete.", ButtonStyle.Regular, true, !Session.StoryMode);
-            UI.DrawButton("Manual", new Rectangle(rightPanel.X + 3  + 1 * 118, x, 118, 35), gotoLore, "[L] Read \"How to become a Princess in 24 hours\".", ButtonStyle.Regular, true, Session.FunctionsDisabled[Function.LoreButton]);
-            UI.DrawButton("Feats", new Rectangle(rightPanel.X + 3 + 2 * 118, x, 118, 35), gotoFeats, "[F] Improve your rulership with these additional perks you can buy.", ButtonStyle.Regular, true, Session.FunctionsDisabled[Function.FeatsButton]);
+            UI.DrawButton("Quests", new Rectangle(rightPanel.X + 3 + 0 * 118, panelY, 118, 35), gotoQuestsMenu, "[Q] View the tasks you must complete.", ButtonStyle.Regular, true, !Session.StoryMode);
+            UI.DrawButton("Manual", new Rectangle(rightPanel.X + 3  + 1 * 118, panelY, 118, 35), gotoLore, "[L] Read \"How to become a Princess in 24 hours\".", ButtonStyle.Regular, true, Session.FunctionsDisabled[Function.LoreButton]);
+            UI.DrawButton("Feats", new Rectangle(rightPanel.X + 3 + 2 * 118, panelY, 118, 35), gotoFeats, "[F] Improve your rulership with these additional perks you can buy.", ButtonStyle.Regular, true, Session.FunctionsDisabled[Function.FeatsButton]);
                 
-            x += 37;
-            UI.DrawButton("Virtues", new Rectangle(rightPanel.X + 3 + 0 * 118, x, 118, 35), gotoHighVirtues, "[H] See your personality at a glance.", ButtonStyle.Regular, true, Session.FunctionsDisabled[Function.HighVirtuesButton]);
-            UI.DrawButton("Towns", new Rectangle(rightPanel.X + 3 + 1 * 118, x, 118, 35), gotoTowns, "[T] View the towns you control, sorted by Elements.", ButtonStyle.Regular, true, Session.FunctionsDisabled[Function.ExportElement]);
-            UI.DrawButton("Spike's Log", new Rectangle(rightPanel.X + 3 + 2 * 118, x, 118, 35), gotoSpikesLog, "[J] Read through past messages and letters you received.", ButtonStyle.Regular, true, !Session.StoryMode);
+            panelY += 37;
+            UI.DrawButton("Virtues", new Rectangle(rightPanel.X + 3 + 0 * 118, panelY, 118, 35), gotoHighVirtues, "[H] See your personality at a glance.", ButtonStyle.Regular, true, Session.FunctionsDisabled[Function.HighVirtuesButton]);
+            UI.DrawButton("Towns", new Rectangle(rightPanel.X + 3 + 1 * 118, panelY, 118, 35), gotoTowns, "[T] View the towns you control, sorted by Elements.", ButtonStyle.Regular, true, Session.FunctionsDisabled[Function.ExportElement]);
+            UI.DrawButton("Spike's Log", new Rectangle(rightPanel.X + 3 + 2 * 118, panelY, 118, 35), gotoSpikesLog, "[J] Read through past messages and letters you received.", ButtonStyle.Regular, true, !Session.StoryMode);
                 
-            x += 37;
+            panelY += 37;
 
             if (!Session.StoryMode)
             {
-                Primitives.DrawMultiLineText("GOOD LUCK!", new Rectangle(rightPanel.X, x, RightBarWidth, 150), Color.Black, Data.FontBold, Primitives.TextAlignment.CenterX);
+                Primitives.DrawMultiLineText("GOOD LUCK!", new Rectangle(rightPanel.X, panelY, RightBarWidth, 150), Color.Black, Data.FontBold, Primitives.TextAlignment.CenterX);
             }
 
 
 
-            Rectangle questsBounds = new Rectangle(rightPanel.X + 3, x, 354, rightPanel.Bottom - x - 400 - 6 - 15);
-            int q = questsBounds.Height;
+            Rectangle questsBounds = new Rectangle(rightPanel.X + 3, panelY, 354, rightPanel.Bottom - panelY - 400 - 6 - 15);
+            int heightLeft = questsBounds.Height;
             int i;
             for (i = 0; i < Session.Quests.Count; i++)
             {
@@ -500,18 +497,18 @@ namespace PrincessCivilization
                     Rectangle shortDescBounds = Primitives.GetMultiLineTextBounds(quest.DescribeSelf(Session), questsBounds, Data.FontMidi);
                     int height = 5 + titleBounds.Height + shortDescBounds.Height;
 
-                    if (q < height)
+                    if (heightLeft < height)
                     {
                         break; // there won't be place to draw this so have to stop
                     }
 
-                    Primitives.DrawMultiLineText(quest.Name, new Rectangle(questsBounds.X, x, questsBounds.Width, questsBounds.Height), Color.Black, Data.FontMidiBold, Primitives.TextAlignment.CenterLeftY);
-                    x += titleBounds.Height;
+                    Primitives.DrawMultiLineText(quest.Name, new Rectangle(questsBounds.X, panelY, questsBounds.Width, questsBounds.Height), Color.Black, Data.FontMidiBold, Primitives.TextAlignment.CenterLeftY);
+                    panelY += titleBounds.Height;
 
-                    Primitives.DrawMultiLineText(quest.DescribeSelf(Session), new Rectangle(questsBounds.X, x, questsBounds.Width, questsBounds.Height), Color.Black, Data.FontMidi, Primitives.TextAlignment.CenterLeftY);
-                    x += shortDescBounds.Height + 5;
+                    Primitives.DrawMultiLineText(quest.DescribeSelf(Session), new Rectangle(questsBounds.X, panelY, questsBounds.Width, questsBounds.Height), Color.Black, Data.FontMidi, Primitives.TextAlignment.CenterLeftY);
+                    panelY += shortDescBounds.Height + 5;
                     
-                    q -= height;
+                    heightLeft -= height;
                 }
             }
 
@@ -555,13 +552,13 @@ namespace PrincessCivilization
             // minimap
             Rectangle minimap = new Rectangle(rightPanel.X + 3, rightPanel.Bottom - 245 - 6, 354, 245);
             Primitives.FillRectangle(minimap, Color.LightGray);
-            for (int i1 = 0; i1 < Session.MapWidth; i1++)
+            for (int mapX = 0; mapX < Session.MapWidth; mapX++)
             {
-                for (int j = 0; j < Session.MapHeight; j++)
+                for (int mapY = 0; mapY < Session.MapHeight; mapY++)
                 {
-                    Rectangle rect = new Rectangle(minimap.X + 7 * i1, minimap.Y + 7 * j, 7, 7);
-                    Color color = GetMinimapColor(Session.Map[i1, j]);
-                    if (Session.Map[i1, j].Occupant != null)
+                    Rectangle rect = new Rectangle(minimap.X + 7 * mapX, minimap.Y + 7 * mapY, 7, 7);
+                    Color color = GetMinimapColor(Session.Map[mapX, mapY]);
+                    if (Session.Map[mapX, mapY].Occupant != null)
                     {
                         color = Color.Red; // occupied tiles by pony are red
                     }
@@ -732,12 +729,12 @@ namespace PrincessCivilization
             mouseOverInterventionEvent = null;
 
             int y = Session.SelectedActor == null ? Root.ScreenHeight - TOOLTIPBAR_HEIGHT : Root.ScreenHeight - TOOLTIPBAR_HEIGHT - TOWNBAR_HEIGHT - TOOLTIPBAR_HEIGHT;
-            for (int i2 = 0; i2 < Session.Events.Count; i2++)
+            for (int eventIndex = 0; eventIndex < Session.Events.Count; eventIndex++)
             {
                 int recHeight = 40;
                 int recTop = y - recHeight;
                 Rectangle pendingChoiceRect = new Rectangle(0, recTop, 420, recHeight - 1);
-                IInterventionEvent iev = Session.Events[i2];
+                IInterventionEvent iev = Session.Events[eventIndex];
                 Primitives.DrawAndFillRoundedRectangle(pendingChoiceRect, iev.GetColor(Version.IsPony), Color.Black);
                 Primitives.DrawSingleLineText(iev.GetUpperCaption(), new Vector2(pendingChoiceRect.X + 15, pendingChoiceRect.Y + 2), Color.Black, Data.FontSmall);
                 Primitives.DrawSingleLineText(iev.GetCaption(), new Vector2(pendingChoiceRect.X + 10, pendingChoiceRect.Y + 12), Color.Black, Data.FontNormal);
@@ -834,7 +831,7 @@ namespace PrincessCivilization
             }
             catch (Exception)
             {
-                Root.SendToast("PROGRAM ERROR! Cannot select another idle pony.", default(Color?), 5, GUIIcon.Error);
+                Root.SendToast("PROGRAM ERROR! Cannot select another idle pony.", null, 5, GUIIcon.Error);
             }
 
 
@@ -903,7 +900,7 @@ namespace PrincessCivilization
                         sb.Draw(Data.ElementOverlay, tileRectangle, Color.White);
                     }
 
-                    if ((object)mouseOver == (object)tile && tile.CanBeCultivated && tile.ControllingTown != null && Session.SelectedActor == tile.ControllingTown)
+                    if (mouseOver == tile && tile.CanBeCultivated && tile.ControllingTown != null && Session.SelectedActor == tile.ControllingTown)
                     {
                         Primitives.FillRectangle(tileRectangle, Color.Lime.Alpha(100));
                     }
@@ -1118,7 +1115,7 @@ namespace PrincessCivilization
                 case TileType.Meteorite:
                     return Color.Orange;
                 default:
-                    throw new Exception(string.Concat("The tile type ", tile.Type, " does not have an assigned minimap color."));
+                    throw new Exception("The tile type " + tile.Type + " does not have an assigned minimap color.");
             }
         }
         private void skipToNextLine()
@@ -1147,7 +1144,7 @@ namespace PrincessCivilization
             // so: any manual decision things before end of turn
             if (Session.IsEndOfTurnWarning)
             {
-                Root.SendToast("End of turn warning! A town has an empty queue or a problem needs resolving.", default(Color?), 5, GUIIcon.Warning);
+                Root.SendToast("End of turn warning! A town has an empty queue or a problem needs resolving.", null, 5, GUIIcon.Warning);
                 foreach (Town t in Session.Towns)
                 {
                     if (t.PlayerOwned && !t.DoNotWarnIfQueueIsEmpty && t.Queue.Count == 0)
@@ -1162,7 +1159,7 @@ namespace PrincessCivilization
                 {
                     if (p.Fresh)
                     {
-                        Root.SendToast("Wait for all " + Version.i("ponies", "minions") + " to stop moving before ending the turn.", default(Color?), 5, GUIIcon.Warning);
+                        Root.SendToast("Wait for all " + Version.i("ponies", "minions") + " to stop moving before ending the turn.", null, 5, GUIIcon.Warning);
                         return;
                     }
                 }
@@ -1294,7 +1291,7 @@ namespace PrincessCivilization
                             Session.BonusCodeAlreadyActivated = 1;
                             break;
                     }
-                    Root.SendToast(str, default(Color?), 5f, GUIIcon.Error);
+                    Root.SendToast(str, null, 5f, GUIIcon.Error);
                     Session.BonusCodeAlreadyActivated++;
                 }
                 else
@@ -1384,18 +1381,18 @@ namespace PrincessCivilization
                 Session.RealTime = DateTime.Now;
                 if (SaveLoad.SaveSession(Session, 2))
                 {
-                    Root.SendToast("Quicksave successful. Your session has been saved.", default(Color?), 5, GUIIcon.Information);
+                    Root.SendToast("Quicksave successful. Your session has been saved.", null, 5, GUIIcon.Information);
                 }
                 else
                 {
-                    Root.SendToast("Quicksave failure. We could not save the game.", default(Color?), 5, GUIIcon.Warning);
+                    Root.SendToast("Quicksave failure. We could not save the game.", null, 5, GUIIcon.Warning);
                 }
             }
             else if (Root.WasKeyPressed(Keys.Enter, ModifierKey.Ctrl))
             {
                 if (Session.FunctionsDisabled[Function.EndTurnButton])
                 {
-                    Root.SendToast("The tutorial forbids you from ending the turn at this point.", default(Color?), 5, GUIIcon.Warning);
+                    Root.SendToast("The tutorial forbids you from ending the turn at this point.", null, 5, GUIIcon.Warning);
                 }
                 else
                 {
@@ -1404,13 +1401,11 @@ namespace PrincessCivilization
             }
             else if (Root.WasKeyPressed(Keys.Tab, ModifierKey.Shift))
             {
-                bool explorer = false;
-                SelectNextIdle(explorer);
+                SelectNextIdle(false);
             }
             else if (Root.WasKeyPressed(Keys.Tab))
             {
-                bool explorer = true;
-                SelectNextIdle(explorer);
+                SelectNextIdle(true);
             }
             if (Root.Mouse_NewState.LeftButton == ButtonState.Pressed && MinimapMouseOverCoordinates.X != -1)
             {
@@ -1433,13 +1428,11 @@ namespace PrincessCivilization
                 }
                 else if (mouseOverIdleBearer)
                 {
-                    bool explorer = false;
-                    SelectNextIdle(explorer);
+                    SelectNextIdle(false);
                 }
                 else if (mouseOverIdleExplorer)
                 {
-                    bool explorer = true;
-                    SelectNextIdle(explorer);
+                    SelectNextIdle(true);
                 }
                 else if (tileUnderMouse != null)
                 {
@@ -1469,7 +1462,7 @@ namespace PrincessCivilization
                             }
                             else
                             {
-                                Root.SendToast("The tutorial forbids you from cultivating tiles at this point.", default(Color?), 5, GUIIcon.Warning);
+                                Root.SendToast("The tutorial forbids you from cultivating tiles at this point.", null, 5, GUIIcon.Warning);
                             }
                         }
                         else if (tileUnderMouse.ScheduledForCultivationUpToLevel > tileUnderMouse.CultivationLevel)
@@ -1500,7 +1493,7 @@ namespace PrincessCivilization
                         }
                         else
                         {
-                            Root.SendToast("The tutorial forbids you from removing items from the queue at this point.", default(Color?), 5, GUIIcon.Warning);
+                            Root.SendToast("The tutorial forbids you from removing items from the queue at this point.", null, 5, GUIIcon.Warning);
                         }
                     }
                 }
@@ -1817,13 +1810,12 @@ namespace PrincessCivilization
 
                 if (pony.PathTarget != null)
                 {
-                    bool can = true;
                     UI.DrawButton("Cancel Movement", new Rectangle(titlebg.Right - 410, titlebg.Y + 5, 200, 40), () =>
                     {
                         // can be done only when user chose a valid destination already
                         pony.PathTarget = null;
                         pony.TravelQueue = null;
-                    }, "This will annul the path that this " + Version.i("pony", "minion") + " intends to take next turn.", ButtonStyle.Regular, can);
+                    }, "This will annul the path that this " + Version.i("pony", "minion") + " intends to take next turn.", ButtonStyle.Regular, true);
                 }
 
                 // landed adjacent to town - offer to merge into it
@@ -1831,19 +1823,17 @@ namespace PrincessCivilization
                 {
                     if (pony.OccupiedTile.ControllingTown.PlayerOwned)
                     {
-                        bool can = true;
                         UI.DrawButton("Merge", merge, () =>
                         {
                             Session.MergePonyToTown(pony, pony.OccupiedTile.ControllingTown);
-                        }, "Transfer all elements from this " + Version.i("pony", "minion") + " to " + pony.OccupiedTile.ControllingTown.Name, ButtonStyle.Regular, can);
+                        }, "Transfer all elements from this " + Version.i("pony", "minion") + " to " + pony.OccupiedTile.ControllingTown.Name, ButtonStyle.Regular, true);
                     }
                     else if (pony.OccupiedTile.ControllingTown.AcquisitionStillRequires(pony.ElementWorn))
                     {
-                        bool can = true;
                         UI.DrawButton("Merge", merge, () =>
                         {
                             pony.OccupiedTile.ControllingTown.AcquisitionMergePony(Session, pony);
-                        }, "Merge elements with " + pony.OccupiedTile.ControllingTown.Name + " in order to fulfill acquisition requirements.", ButtonStyle.Regular, can);
+                        }, "Merge elements with " + pony.OccupiedTile.ControllingTown.Name + " in order to fulfill acquisition requirements.", ButtonStyle.Regular, true);
                     }
                 }
             }
@@ -1859,20 +1849,20 @@ namespace PrincessCivilization
                 }, "Transform this " + Version.i("pony", "minion") + " to an Element Bearer by mining all (" + 50 + ") Elements from this tile.", ButtonStyle.Regular, canExtract);
             }
 
-            string text2 = "Left-click any tile to order this " + Version.i("pony", "minion") + " to begin moving there." + Environment.NewLine;
+            string helpText = "Left-click any tile to order this " + Version.i("pony", "minion") + " to begin moving there." + Environment.NewLine;
 
             if (pony.IsElementBearer)
             {
-                text2 += "Element Bearer. (If adjacent to a town, you may merge this " + Version.i("pony", "minion") + " with it, transferring its Elements to the town. Cannot move through unexplored areas.)";
+                helpText += "Element Bearer. (If adjacent to a town, you may merge this " + Version.i("pony", "minion") + " with it, transferring its Elements to the town. Cannot move through unexplored areas.)";
             }
 
             if (pony.Explorer)
             {
-                text2 += "Explorer. (Can move into unexplored areas. Moves faster in explored ones. When standing on an Element Aura, you may have this " + Version.i("pony", "minion") + " extract it. This will transform " + Version.i("her", "it") + " into an Element Bearer and will remove the Element Aura permanently. This option will only be available for Element Auras that cannot ever be cultivated normally.";
+                helpText += "Explorer. (Can move into unexplored areas. Moves faster in explored ones. When standing on an Element Aura, you may have this " + Version.i("pony", "minion") + " extract it. This will transform " + Version.i("her", "it") + " into an Element Bearer and will remove the Element Aura permanently. This option will only be available for Element Auras that cannot ever be cultivated normally.";
             }
 
             fnt = Data.FontMidi;
-            Primitives.DrawMultiLineText(text2, new Rectangle(titlebg.X + 200, titlebg.Y + 50, titlebg.Width - 210, titlebg.Height - 55), Color.Black, fnt, Primitives.TextAlignment.CenterLeftY);
+            Primitives.DrawMultiLineText(helpText, new Rectangle(titlebg.X + 200, titlebg.Y + 50, titlebg.Width - 210, titlebg.Height - 55), Color.Black, fnt, Primitives.TextAlignment.CenterLeftY);
         }
     }
 }
