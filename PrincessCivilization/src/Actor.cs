@@ -88,7 +88,7 @@ namespace PrincessCivilization
                 case SlotType.Cultivation:
                     {
                         var tileCurrentCultivationLevel = targetTile.ScheduledForCultivationUpToLevel;
-                        if (tileCurrentCultivationLevel >= 3) throw new InvalidOperationException("You cannot enqueue cultivation of a tile already scheduled to be maximally cultivated.");
+                        if (tileCurrentCultivationLevel >= Tile.MAXIMUM_CULTIVATION_LEVEL) throw new InvalidOperationException("You cannot enqueue cultivation of a tile already scheduled to be maximally cultivated.");
                         Queue.Add(new EnqueuedItem(slotType, targetTile, tileCurrentCultivationLevel + 1, tileCurrentCultivationLevel + 1));
                         targetTile.ScheduledForCultivationUpToLevel++;
                     }

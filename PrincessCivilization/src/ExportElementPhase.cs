@@ -112,7 +112,7 @@ namespace PrincessCivilization
                 bool ForceFriendshipDown = false;
                 if (selectedElement == Elements.Friendship)
                 {
-                    int targetLevel = SourceTown.FriendshipLevel;
+                    int levelBefore = SourceTown.FriendshipLevel;
 
                     SourceTown.Elements[Elements.Generosity] -= selectedAmount;
                     SourceTown.Elements[Elements.Honesty] -= selectedAmount;
@@ -120,7 +120,7 @@ namespace PrincessCivilization
                     SourceTown.Elements[Elements.Laughter] -= selectedAmount;
                     SourceTown.Elements[Elements.Loyalty] -= selectedAmount;
 
-                    int currentLevel = SourceTown.FriendshipLevel;
+                    int levelAfter = SourceTown.FriendshipLevel;
 
                     SourceTown.Elements[Elements.Generosity] += selectedAmount;
                     SourceTown.Elements[Elements.Honesty] += selectedAmount;
@@ -128,20 +128,20 @@ namespace PrincessCivilization
                     SourceTown.Elements[Elements.Laughter] += selectedAmount;
                     SourceTown.Elements[Elements.Loyalty] += selectedAmount;
 
-                    if (targetLevel > currentLevel)
+                    if (levelBefore > levelAfter)
                         ForceFriendshipDown = true;
                 }
                 else
                 {
-                    int targetLevel = SourceTown.FriendshipLevel;
+                    int levelBefore = SourceTown.FriendshipLevel;
 
                     SourceTown.Elements[selectedElement] -= selectedAmount;
 
-                    int currentLevel = SourceTown.FriendshipLevel;
+                    int levelAfter = SourceTown.FriendshipLevel;
 
                     SourceTown.Elements[selectedElement] += selectedAmount;
 
-                    if (targetLevel > currentLevel)
+                    if (levelBefore > levelAfter)
                         ForceFriendshipDown = true;
                 }
 

@@ -76,12 +76,10 @@ namespace PrincessCivilization
 						Primitives.DrawMultiLineText(prop.Description, new Rectangle(detailRectangle.X + 5, detailRectangle.Y + 5, detailRectangle.Width - 10, detailRectangle.Height - 10), AlphaBlack, null, Primitives.TextAlignment.UpperLeft);
 					}
 					if (FeatSelected != Feat.Null && Session.Rules.CanAcquireFeat(FeatSelected)) {
-						int intcopy = AlphaInt;
-						UI.DrawButton("Acquire Feat", new Rectangle(background.X + 10, background.Bottom - 60, 300, 40), acquireFeat, "Pay the appropriate amount of bits and acquire this permanent advantage.", ButtonStyle.Regular, false, false, false, intcopy);
+						UI.DrawButton("Acquire Feat", new Rectangle(background.X + 10, background.Bottom - 60, 300, 40), acquireFeat, "Pay the appropriate amount of bits and acquire this permanent advantage.", ButtonStyle.Regular, false, false, false, AlphaInt);
 					}
 					{
-						int intcopy = AlphaInt;
-						UI.DrawButton("Return", new Rectangle(background.Right - 220, background.Bottom - 60, 200, 40), delegate { this.BeginFade(); }, "[Esc] Return to game", ButtonStyle.Regular, false, false, false, intcopy);
+						UI.DrawButton("Return", new Rectangle(background.Right - 220, background.Bottom - 60, 200, 40), delegate { this.BeginFade(); }, "[Esc] Return to game", ButtonStyle.Regular, false, false, false, AlphaInt);
 						DrawTooltip();
 					}
 				}

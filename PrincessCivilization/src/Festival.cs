@@ -167,8 +167,8 @@ namespace PrincessCivilization
 
         internal bool CanBeHostedIn(Town town)
         {
-            return (!(town.FriendshipLevel < FriendshipRequirements)
-                && !(town.PopulationLevel < PopulationRequirements));
+            return (town.FriendshipLevel >= FriendshipRequirements
+                && town.PopulationLevel >= PopulationRequirements);
         }
 
         internal string RewardsToString()

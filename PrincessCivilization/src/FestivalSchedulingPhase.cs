@@ -34,14 +34,14 @@ namespace PrincessCivilization
 
 			int y = rectPhase.Y + 360;
 
-			bool didthis = false;
+			bool anyTownListed = false;
 			int x = 10;
 			foreach (Town town in Session.Towns) {
 				if(town.PlayerOwned && Festival.CanBeHostedIn(town))
 				{
 					Rectangle buttonRectangle = new Rectangle(rectPhase.X + x, y, 300, 30);
 					if(Root.IsMouseOver(buttonRectangle)) { mouseOverTown = town; }
-					didthis = true;
+					anyTownListed = true;
 					UI.DrawButton("" + town.Name + " (" + town.PopulationLevel + "/" + town.FriendshipLevel + ")", buttonRectangle, () => selectThisTown(), "Choose " + town.Name + " as the host town for this festival.", ButtonStyle.CheckButton, false, false, selectedTown != null ? selectedTown.ID == town.ID : false, AlphaInt);
 					x += 310;
 					if(x > 600)
@@ -52,7 +52,7 @@ namespace PrincessCivilization
 				}
 			}
 
-			if(!didthis)
+			if(!anyTownListed)
 			{
 				Primitives.DrawSingleLineText("No town fulfills the host town requirements.", new Vector2(rectPhase.X + 20, rectPhase.Y + 215), AlphaBlack, Data.FontNormal);
 			}

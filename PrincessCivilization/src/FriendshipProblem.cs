@@ -32,8 +32,8 @@ namespace PrincessCivilization
 			// Figure out the pony names.
 			
 			bool isMale ; bool isMale2 ;
-			string pony1 = Pony.GetRandomPonyNameAndGender( out isMale, "" ) as string ;
-			string pony2 = Pony.GetRandomPonyNameAndGender( out isMale2, pony1 ) as string ;
+			string pony1 = Pony.GetRandomPonyNameAndGender( out isMale, "" ) ;
+			string pony2 = Pony.GetRandomPonyNameAndGender( out isMale2, pony1 ) ;
 			
 			// Write the description.
 			
@@ -51,9 +51,9 @@ namespace PrincessCivilization
 			return f ;
 		}
 		
-		string Substitute( string description, Town town, bool isMale, bool isMale2, string pony1, string pony2 )
+		string Substitute( string text, Town town, bool isMale, bool isMale2, string pony1, string pony2 )
 		{
-			string fixedText = description.Replace( "(pony1)", pony1 )
+			string fixedText = text.Replace( "(pony1)", pony1 )
 				.Replace( "(pony2)", pony2 )
 				.Replace( "(town)", town.Name )
 				.Replace( "(he)", isMale ? "he" : "she" )

@@ -42,14 +42,10 @@ namespace PrincessCivilization
 			Primitives.DrawSingleLineText("Multiple answers may be correct.", new Vector2(background.X + 10, background.Y + 580), AlphaBlack, Data.FontNormal, 1);
 
 			if (confirmedSlot != -1) {
-				int intcopy = AlphaInt;
-				UI.DrawButton("Confirm choice", new Rectangle(background.Left + 10, background.Bottom - 60, 200, 40), confirmChoice, "Give this advice to the pony.", ButtonStyle.Regular, false, false, false, intcopy);
+				UI.DrawButton("Confirm choice", new Rectangle(background.Left + 10, background.Bottom - 60, 200, 40), confirmChoice, "Give this advice to the pony.", ButtonStyle.Regular, false, false, false, AlphaInt);
 			}
-			{
-				int intcopy = AlphaInt;
-				UI.DrawButton("Return", new Rectangle(background.Right - 220, background.Bottom - 60, 200, 40), delegate { this.BeginFade(); }, "[Esc] Do not solve the problem at this time.", ButtonStyle.Regular, false, false, false, intcopy);
-				DrawTooltip();
-			}
+			UI.DrawButton("Return", new Rectangle(background.Right - 220, background.Bottom - 60, 200, 40), delegate { this.BeginFade(); }, "[Esc] Do not solve the problem at this time.", ButtonStyle.Regular, false, false, false, AlphaInt);
+			DrawTooltip();
 		}
 
 		void confirmChoice() {

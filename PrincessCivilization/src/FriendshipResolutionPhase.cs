@@ -32,15 +32,15 @@ namespace PrincessCivilization
  	        base.Draw(sb, game, elapsedSeconds);
 
             var correct = Option.Correct;
-            string explanation1 = correct ? "Friendship Problem Resolved" : "Incorrect Advice Given";
-            string explanation2 = correct ? "You have given correct advice." : "You have given wrong advice.";
+            string caption = correct ? "Friendship Problem Resolved" : "Incorrect Advice Given";
+            string explanation = correct ? "You have given correct advice." : "You have given wrong advice.";
 
             var window = new Rectangle(Root.ScreenWidth / 2 - 350, Root.ScreenHeight / 2 - 350, 700, 700);
             Primitives.DrawAndFillRoundedRectangle(window, Data.Alpha(Data.BackgroundColor, AlphaInt), Microsoft.Xna.Framework.Color.FromNonPremultiplied(0, 0, 0, AlphaInt), 2);
 
-            Primitives.DrawMultiLineText(explanation1, new Rectangle(window.X, window.Y, window.Width, 40), AlphaBlack, Data.FontBold, Primitives.TextAlignment.Center);
+            Primitives.DrawMultiLineText(caption, new Rectangle(window.X, window.Y, window.Width, 40), AlphaBlack, Data.FontBold, Primitives.TextAlignment.Center);
 
-            Primitives.DrawMultiLineText(explanation2, new Rectangle(window.X + 10, window.Y + 400, window.Width - 20, 200), AlphaBlack, Data.FontNormal, Primitives.TextAlignment.Center);
+            Primitives.DrawMultiLineText(explanation, new Rectangle(window.X + 10, window.Y + 400, window.Width - 20, 200), AlphaBlack, Data.FontNormal, Primitives.TextAlignment.Center);
 
             if (correct)
             {

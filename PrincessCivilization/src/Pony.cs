@@ -189,7 +189,7 @@ namespace PrincessCivilization
         {
             if (difficulty<=MovementEnergy)
         return 1;
-            return ((int)Math.Ceiling((float)((difficulty - MovementEnergy) / 60.0f))) + 1;
+            return ((int)Math.Ceiling((difficulty - MovementEnergy) / (float)MAXIMUM_ENERGY)) + 1;
         }
 
         public bool IsDraconequus { get; set; }

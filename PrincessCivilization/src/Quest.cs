@@ -98,8 +98,8 @@ namespace PrincessCivilization
                 case QuestID.Chapter2_TheChaosCapitalOfTheWorld:
                     if (this.FlagsReceived.Contains(Quest.FLAG_DISCORDIA_UNDER_CONTROL))
                     {
-                        Town d = session.GetTownById(TownID.DISCORDIA);
-                        result += " (current: " + d.PopulationLevel + "/" + d.FriendshipLevel + ")";
+                        Town discordia = session.GetTownById(TownID.DISCORDIA);
+                        result += " (current: " + discordia.PopulationLevel + "/" + discordia.FriendshipLevel + ")";
                     }
                     break;
                 case QuestID.Chapter2_WideWideWorldOfEquestria:
@@ -134,10 +134,10 @@ namespace PrincessCivilization
                     show = true;
                     break;
                 case QuestID.Chapter3_Endgame_FriendshipIsMagic:
-                    int x = session.Towns.Count(town => town.FriendshipLevel >= 7);
-                    int y = session.Towns.Max(town => town.FriendshipLevel);
+                    int townsAtLevel7 = session.Towns.Count(town => town.FriendshipLevel >= 7);
+                    int highestFriendshipLevel = session.Towns.Max(town => town.FriendshipLevel);
 
-                    result += " (" + x + "/7; " + y + ")";
+                    result += " (" + townsAtLevel7 + "/7; " + highestFriendshipLevel + ")";
                     break;
             }
 

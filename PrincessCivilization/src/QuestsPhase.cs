@@ -27,25 +27,23 @@ namespace PrincessCivilization
 
             this.MouseOverQuest = null;
 
-            for (int _i = 0; _i < 15; _i++)
+            for (int i = 0; i < 15; i++)
             {
-                int i = _i;
                 if (this.Quests.Count > i)
                 {
                     var quest = this.Quests[i];
-                    var questbox = new Rectangle(area.X + 5, area.Y + 48 + _i * 40, area.Width - 10, 40);
+                    var questbox = new Rectangle(area.X + 5, area.Y + 48 + i * 40, area.Width - 10, 40);
                     if (Root.IsMouseOver(questbox))
                     {
                         this.MouseOverQuest = quest;
                         hoverInformation = quest.ShortDescription;
                         Primitives.FillRectangle(questbox, Color.FromNonPremultiplied(255, 255, 255, (int)(this.Alpha * 150)));
                     }
-                    Primitives.DrawSingleLineText((quest.Completed ? "[done] " : "") + quest.Name, new Vector2(area.X + 10, area.Y + 50 + _i * 40), this.AlphaBlack, Data.FontNormal);
+                    Primitives.DrawSingleLineText((quest.Completed ? "[done] " : "") + quest.Name, new Vector2(area.X + 10, area.Y + 50 + i * 40), this.AlphaBlack, Data.FontNormal);
 
                     if (!quest.Completed)
                     {
-                        int aalpha = this.AlphaInt;
-                        UI.DrawButton(quest.Hidden ? "Show" : "Hide", new Rectangle(questbox.Right - 125, questbox.Y + 2, 118, 35), hideOrShowQuest, quest.Hidden ? "Show this quest on the right bar" : "Hide this quest from the right bar. You may still complete it.", ButtonStyle.Regular, false, false, false, aalpha);
+                        UI.DrawButton(quest.Hidden ? "Show" : "Hide", new Rectangle(questbox.Right - 125, questbox.Y + 2, 118, 35), hideOrShowQuest, quest.Hidden ? "Show this quest on the right bar" : "Hide this quest from the right bar. You may still complete it.", ButtonStyle.Regular, false, false, false, this.AlphaInt);
                     }
                 }
             }
@@ -54,8 +52,7 @@ namespace PrincessCivilization
             Primitives.DrawAndFillRectangle(informationBar, AlphaWhite, AlphaBlack, 1);
             Primitives.DrawMultiLineText(hoverInformation, new Rectangle(informationBar.X + 4, informationBar.Y + 4, informationBar.Width - 8, informationBar.Height - 8), AlphaBlack, null);
 
-            int gainAlpha = this.AlphaInt;
-            UI.DrawButton("Resume", new Rectangle(area.Right - 220, area.Bottom - 60, UI.SMALL_WIDTH, 40), () => { this.BeginFade(); }, "[Esc] Resume", ButtonStyle.Regular, false, false, false, gainAlpha);
+            UI.DrawButton("Resume", new Rectangle(area.Right - 220, area.Bottom - 60, UI.SMALL_WIDTH, 40), () => { this.BeginFade(); }, "[Esc] Resume", ButtonStyle.Regular, false, false, false, this.AlphaInt);
         }
 
         void hideOrShowQuest()

@@ -18,7 +18,7 @@ namespace PrincessCivilization
 			TextboxName.EnterPress+= TextboxName_EnterPress;
 		}
 
-		void TextboxName_EnterPress(Textbox obj)
+		void TextboxName_EnterPress(Textbox textbox)
 		{
 			Equatec.SendEvent(Equatec.RENAME, TextboxName.Text);
 			TownToBeRenamed.Name = TextboxName.Text;

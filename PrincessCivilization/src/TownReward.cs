@@ -1,5 +1,4 @@
 // TownReward: one reward of a festival (RuntimeData/Festivals.xml), applied by RulesManager.ApplyReward.
-// Missing from the first commit; written from its callers (Festival.cs, RulesManager.cs).
 using System;
 using System.Xml.Linq;
 

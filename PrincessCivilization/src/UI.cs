@@ -70,10 +70,8 @@ namespace PrincessCivilization
             Primitives.DrawAndFillRectangle(largeRect, baseColor, edge, 1);
             if (pressed)
             {
-                int thicknessA = 3;
-                Primitives.DrawLine(new Vector2(largeRect.X + 6, largeRect.Y + largeRect.Height / 2), new Vector2(largeRect.X + (largeRect.Height / 2), largeRect.Y + (largeRect.Height - 6)), edge, thicknessA);
-                int thicknessB = 3;
-                Primitives.DrawLine(new Vector2(largeRect.Height + largeRect.X - 6, largeRect.Y + 6), new Vector2(largeRect.X + (largeRect.Height / 2), largeRect.Y + (largeRect.Height - 6)), edge, thicknessB);
+                Primitives.DrawLine(new Vector2(largeRect.X + 6, largeRect.Y + largeRect.Height / 2), new Vector2(largeRect.X + (largeRect.Height / 2), largeRect.Y + (largeRect.Height - 6)), edge, 3);
+                Primitives.DrawLine(new Vector2(largeRect.Height + largeRect.X - 6, largeRect.Y + 6), new Vector2(largeRect.X + (largeRect.Height / 2), largeRect.Y + (largeRect.Height - 6)), edge, 3);
             }
             Primitives.DrawSingleLineText(caption, new Vector2(rectangle.X + rectangle.Height + 5, rectangle.Y + 2), edge);
 

@@ -36,9 +36,7 @@ namespace PrincessCivilization
             Primitives.DrawMultiLineText("High virtues can be gained through Quests and resolving Friendship Problems.\r\nAt end of each 24th turn, each town under your control gains an element per high virtue you accumulated. For example, If you have +4 in Charity, each town will gain +4 Generosity. Negative high virtues will have no effect. Leadership will contribute to pony population. High virtues cannot exceed +10.", new Rectangle(area.X + 10, area.Y + 420, area.Width - 20, 200), AlphaBlack, Data.FontMidi);
             PrincessPopupGamePhase.DrawTooltip();
 
-            int gainAlpha = this.AlphaInt;
-
-            UI.DrawButton("Resume", new Rectangle(area.Right - 220, area.Bottom - 60, UI.SMALL_WIDTH, 40), () => { this.BeginFade(); }, "[Esc] Resume", ButtonStyle.Regular, false, false, false, gainAlpha);
+            UI.DrawButton("Resume", new Rectangle(area.Right - 220, area.Bottom - 60, UI.SMALL_WIDTH, 40), () => { this.BeginFade(); }, "[Esc] Resume", ButtonStyle.Regular, false, false, false, this.AlphaInt);
         }
 
         public VirtuesPhase(Session session)
