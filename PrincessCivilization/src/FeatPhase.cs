@@ -78,10 +78,8 @@ namespace PrincessCivilization
 					if (FeatSelected != Feat.Null && Session.Rules.CanAcquireFeat(FeatSelected)) {
 						UI.DrawButton("Acquire Feat", new Rectangle(background.X + 10, background.Bottom - 60, 300, 40), acquireFeat, "Pay the appropriate amount of bits and acquire this permanent advantage.", ButtonStyle.Regular, false, false, false, AlphaInt);
 					}
-					{
-						UI.DrawButton("Return", new Rectangle(background.Right - 220, background.Bottom - 60, 200, 40), delegate { this.BeginFade(); }, "[Esc] Return to game", ButtonStyle.Regular, false, false, false, AlphaInt);
-						DrawTooltip();
-					}
+					UI.DrawButton("Return", new Rectangle(background.Right - 220, background.Bottom - 60, 200, 40), delegate { this.BeginFade(); }, "[Esc] Return to game", ButtonStyle.Regular, false, false, false, AlphaInt);
+					DrawTooltip();
 				}
 			}
 		}
